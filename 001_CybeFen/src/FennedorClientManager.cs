@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using ServiceStack;
+
+using Fennedor.Client;
+using System.Windows.Forms;
+using AlvarioSec;
+
+namespace CybeFen
+{
+	/// <summary>
+	/// Keeps one FennedorClient per username, only for users with a saved account, and re-raises
+	/// their sign-in events.
+	/// </summary>
+	public class FennedorClientManager
+	{
+		private static FennedorClientManager _instance;
+
+		public static FennedorClientManager Instance
+		{
+			get
+			{
+				if (_instance == null)
+				{
+					_instance = new FennedorClientManager();
+				}
+
+				return _instance;
+			}
+		}
+
+		#region AuthenticationRequired event
+
+		public event EventHandler<AuthenticationRequiredEventArgs> AuthenticationRequired;
+
+		private void OnAuthenticationRequired(FennedorClient client, AuthenticationRequiredEventArgs ea)
+		{
+			// The client is passed as sender so handlers know which user has to sign in.
+			AuthenticationRequired?.Invoke(client, ea);
+		}
+
+
+		private Dictionary<string, FennedorClient> _clients = new Dictionary<string, FennedorClient>();
+
+
+		public event EventHandler<TwoFactorAuthenticationNeededEventArgs> TwoFactorAuthenticationNeeded;
+
+		private void OnTwoFactorAuthenticationNeeded(FennedorClient client, TwoFactorAuthenticationNeededEventArgs ea)
+		{
+			TwoFactorAuthenticationNeeded?.Invoke(client, ea);
+		}
+
+		#endregion
+
+		private FennedorClientManager()
+		{
+			// Set once, so every JsonHttpClient created later gets a handler that uses the shared
+			// Proxy.
+			JsonHttpClient.GlobalHttpMessageHandlerFactory = () => HttpMessageHandlerFactory.GetHttpClientHandler();
+		}
+
+		public static string ApiUrl = "https://api.securemail.example/api/securemail";
+
+		private FennedorClient CreateClient(string username)
+		{
+			var client = new FennedorClient(ApiUrl, username, null)
+			{
+				// Addin properties
+				ClientType = "FENNEDOR_OUTLOOK_ADDIN",
+				ClientVersion = App.Instance.Version,
+				DeviceId = App.Instance.GetDeviceId(),
+				DeviceName = App.Instance.GetDeviceName()
+			};
+
+			client.AuthenticationRequired += (sender, ea) =>
+			{
+				var c = sender as FennedorClient;
+				OnAuthenticationRequired(c, ea);
+			};
+
+			client.TwoFactorAuthenticationNeeded += (sender, ea) =>
+			{
+				var c = sender as FennedorClient;
+				OnTwoFactorAuthenticationNeeded(c, ea);
+			};
+
+			// After sign-in, the server's password and key ring replace the stored ones and the
+			// account file is rewritten.
+			client.Authenticated += (sender, ea) => {
+				var account = FennedorAccountManager.Instance.GetAccountByUsername(ea.Username);
+				account.Password = ea.Password;
+
+				var keys = client.GetKeys();
+				var secretKey = Solterix.Pgp.PgpUtils.LoadSecretKeyFromString(keys.PgpSecretKey);
+
+				// The password key is used only when the server returned one with a non-empty
+				// encrypted value.
+				var usePasswordKey = keys.PasswordKey != null
+					&& !string.IsNullOrEmpty(keys.PasswordKey.EncryptedPasswordKey);
+
+				account.SetSecretKey(secretKey, usePasswordKey);
+
+				FennedorAccountManager.Instance.SaveAccounts();
+			};
+
+			// Dictionary.Add throws on a duplicate username; GetClient checks ContainsKey before
+			// calling this.
+			_clients.Add(username, client);
+
+			return client;
+		}
+
+		public FennedorClient GetClient(string username)
+		{
+			var account = FennedorAccountManager.Instance.GetAccountByUsername(username);
+			if (account == null) return null;
+
+			if (_clients.ContainsKey(username))
+			{
+				return _clients[username];
+			}
+			else
+			{
+				return CreateClient(username);
+			}
+		}
+
+		internal FennedorClient GetAuthenticatedClient()
+		{
+			// Prefers a signed-in client. Otherwise it falls back to any existing client, which
+			// may not be signed in, or null when none exist.
+			var client = _clients.Values.Where(x => x.IsAuthenticated).FirstOrDefault();
+			if (client != null)
+			{
+				return client;
+			}
+
+			return _clients.Values.FirstOrDefault();
+		}
+	}
+}

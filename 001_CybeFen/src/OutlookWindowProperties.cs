@@ -1,0 +1,9 @@
+namespace CybeFen
+{
+    public class OutlookWindowProperties
+    {
+        public OutlookWindowProperties()
+        {
+        }
+    }
+}

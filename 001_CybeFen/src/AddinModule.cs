@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using Microsoft.Office.Interop.Outlook;
 using AddinExpress.MSO;
 using CybeFen.Forms;
-using CybeFen.FennedorDesktop;
+using CybeFen.ReddcryptDesktop;
 using CybeFen.Services;
 using CybeFen.Utils;
 using Serilog;
@@ -108,7 +108,7 @@ namespace CybeFen
 
         private void AddinModule_AddinInitialize(object sender, EventArgs e)
         {
-            _log.Information($@"Outlook Version {OutlookVersionHelper.HostVersion} (Outlook {OutlookVersionHelper.OutlookVersion})");
+            _log.Information($@"Outlook Version {OutlookVersionHelper.GetHostVersion()} (Outlook {OutlookVersionHelper.GetOutlookVersion()})");
             _log.Debug("=> Begin AddinInitialize");
             
             // The global handlers are hooked before the service provider is built so that failures

@@ -2,11 +2,12 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Aspose.Email;
 using Microsoft.Extensions.DependencyInjection;
-using CybeFen.FennedorDesktop;
+using CybeFen.ReddcryptDesktop;
 using CybeFen.Services;
 using Serilog;
 
@@ -45,6 +46,28 @@ namespace CybeFen
         }
 
         public static IServiceProvider Provider { get; private set; }
+
+        /// <summary>
+        /// Set while a decrypted copy waits for the explorer's selection to move to it.
+        /// </summary>
+        public bool waitForSelectionChange;
+
+        /// <summary>
+        /// A stable id of this machine and user, sent to the service as the device id.
+        /// </summary>
+        public string GetDeviceId()
+        {
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+            {
+                var hash = sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + "\\" + Environment.UserName));
+                return new Guid(hash.Take(16).ToArray()).ToString("D");
+            }
+        }
+
+        public string GetDeviceName()
+        {
+            return Environment.MachineName;
+        }
 
         public string Version => GetVersion();
 
@@ -124,9 +147,9 @@ namespace CybeFen
             // Registered as a ready-made instance, so every resolve shares this one object. The
             // encryptor and decryptor below are created anew on each resolve.
             serviceCollection.AddSingleton<ISynchronizationService>(new SynchronizationService());
-            serviceCollection.AddSingleton<IFennedorDesktopClientFactory, FennedorDesktopClientFactory>();
-            serviceCollection.AddTransient<IFennedorEncryptor, FennedorEncryptor>();
-            serviceCollection.AddTransient<IFennedorDecryptor, FennedorDecryptor>();
+            serviceCollection.AddSingleton<IReddcryptDesktopClientFactory, FennedorDesktopClientFactory>();
+            serviceCollection.AddTransient<IReddcryptEncryptor, ReddcryptEncryptor>();
+            serviceCollection.AddTransient<IReddcryptDecryptor, ReddcryptDecryptor>();
             serviceCollection.AddSingleton<IOutlookItemEventsManager, OutlookItemEventsManager>();
             Provider = serviceCollection.BuildServiceProvider();
         }

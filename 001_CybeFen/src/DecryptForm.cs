@@ -1,3 +1,4 @@
+using CybeFen.Utils;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;

@@ -1,3 +1,4 @@
+using CybeFen.Utils;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using Microsoft.Office.Interop.Outlook;
@@ -23,7 +24,7 @@ namespace CybeFen
     {
         private static ILogger log = Log.ForContext<EncryptForm>();
 
-        private ReddcryptAccount _account;
+        private FennedorAccount _account;
         private ReddcryptClient _client;
         private MailItem _mailItem;
         private List<MailItemRecipient> _mailItemsRecipients;
@@ -69,7 +70,7 @@ namespace CybeFen
 
         private void InitializeRecipientList()
         {
-            _mailItemsRecipients = Utils.GetRecipientList(_mailItem);
+            _mailItemsRecipients = _mailItem.GetRecipients();
             _mailItemsRecipients.ForEach(x => recipients.Add(new ReddcryptRecipient()
             {
                 Address = x.Address
@@ -205,7 +206,7 @@ namespace CybeFen
         /// </summary>
         private bool ValidatePassword(string password)
         {
-            var accounts = ReddcryptAccountManager.Instance.GetAccounts();
+            var accounts = FennedorAccountManager.Instance.GetAccounts();
             foreach (var account in accounts)
             {
                 if (account.Password.Equals(password))
@@ -221,7 +222,7 @@ namespace CybeFen
         {
             // Enter jumps straight to the summary page, but still through SelectedPageChanging, so
             // the summary text gets rebuilt.
-            if (e.KeyCode == Keys.Return)
+            if (e.KeyCode == System.Windows.Forms.Keys.Return)
             {
                 this.wizardControl.SelectedPage = this.summaryPage;
             }
@@ -322,7 +323,7 @@ namespace CybeFen
                 string password = this.HasAllKeys ? null : this.edtPassword.Text.Trim();
 
                 string securemail = await this.EncodeFile(_account,
-                    this.recipients.Cast<IReddcryptRecipient>().ToList(),
+                    this.recipients.Cast<IFennedorRecipient>().ToList(),
                     emlFile, password);
 
                 // The container file returned by EncodeFile is moved into the attachment set by
@@ -361,7 +362,7 @@ namespace CybeFen
             {
                 // If the transport template cannot be read, a short plain notice is used as the
                 // body instead.
-                htmlBody = System.IO.File.ReadAllText(System.IO.Path.Combine(App.Instance.AssemblyDirectory, "templates", "transport_mail_template.html"));
+                htmlBody = System.IO.File.ReadAllText(System.IO.Path.Combine(App.Instance.AssemblyPath, "templates", "transport_mail_template.html"));
             }
             catch
             {
@@ -394,19 +395,19 @@ namespace CybeFen
             // container, and afterwards the message carries just the container, envelope and
             // signature files.
             _mailItem.RemoveAllAttachments();
-            this.AddAttachment(containerFile, "reddcrypt.securemail");
+            this.AddAttachment(containerFile, "fennedor.securemail");
             if (envelopeFile != null)
             {
-                this.AddAttachment(envelopeFile, "reddcrypt.envelope");
+                this.AddAttachment(envelopeFile, "fennedor.envelope");
             }
 
             if (signatureFile != null)
             {
-                this.AddAttachment(signatureFile, "reddcrypt.signature");
+                this.AddAttachment(signatureFile, "fennedor.signature");
             }
 
             // The header and category mark the readdressed message as an encrypted transport mail.
-            _mailItem.SetHeader("X-REDDCRYPT", "1.0");
+            _mailItem.SetHeader("X-FENNEDOR", "1.0");
             _mailItem.Categories = "REDDCRYPT Mail";
 
             if (envelopeFile != null)
@@ -425,7 +426,7 @@ namespace CybeFen
 
             var filename = Path.GetTempFileName();
 
-            var envelope = new ReddcryptEnvelope();
+            var envelope = new FennedorEnvelope();
 
             envelope.From = MailboxAddress.Parse(_client.Username);
 
@@ -526,9 +527,9 @@ namespace CybeFen
             });
         }
 
-        private async Task<string> EncodeFile(IReddcryptSender sender, List<IReddcryptRecipient> recipients, string filename, string password = null)
+        private async Task<string> EncodeFile(IFennedorSender sender, List<IFennedorRecipient> recipients, string filename, string password = null)
         {
-            ReddcryptEncoder encoder = new ReddcryptEncoder();
+            FennedorEncoder encoder = new FennedorEncoder();
 
             string outputFilename = Path.GetTempFileName();
             await encoder.EncodeAsync(filename, outputFilename, sender, recipients, password);
@@ -597,11 +598,11 @@ namespace CybeFen
             }
         }
 
-        public static bool EncryptMailItem(ReddcryptAccount account, MailItem mailItem)
+        public static bool EncryptMailItem(FennedorAccount account, MailItem mailItem)
         {
             // An unauthenticated client is signed in first; on failure an error is shown and false
             // is returned without opening the wizard.
-            ReddcryptClient client = ReddcryptClientManager.Instance.GetClient(account.Username);
+            ReddcryptClient client = FennedorClientManager.Instance.GetClient(account.Username);
             if (!client.IsAuthenticated)
             {
                 try

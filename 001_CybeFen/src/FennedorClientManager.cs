@@ -6,12 +6,11 @@ using ServiceStack;
 
 using Fennedor.Client;
 using System.Windows.Forms;
-using AlvarioSec;
 
 namespace CybeFen
 {
 	/// <summary>
-	/// Keeps one FennedorClient per username, only for users with a saved account, and re-raises
+	/// Keeps one ReddcryptClient per username, only for users with a saved account, and re-raises
 	/// their sign-in events.
 	/// </summary>
 	public class FennedorClientManager
@@ -35,19 +34,19 @@ namespace CybeFen
 
 		public event EventHandler<AuthenticationRequiredEventArgs> AuthenticationRequired;
 
-		private void OnAuthenticationRequired(FennedorClient client, AuthenticationRequiredEventArgs ea)
+		private void OnAuthenticationRequired(ReddcryptClient client, AuthenticationRequiredEventArgs ea)
 		{
 			// The client is passed as sender so handlers know which user has to sign in.
 			AuthenticationRequired?.Invoke(client, ea);
 		}
 
 
-		private Dictionary<string, FennedorClient> _clients = new Dictionary<string, FennedorClient>();
+		private Dictionary<string, ReddcryptClient> _clients = new Dictionary<string, ReddcryptClient>();
 
 
 		public event EventHandler<TwoFactorAuthenticationNeededEventArgs> TwoFactorAuthenticationNeeded;
 
-		private void OnTwoFactorAuthenticationNeeded(FennedorClient client, TwoFactorAuthenticationNeededEventArgs ea)
+		internal void OnTwoFactorAuthenticationNeeded(ReddcryptClient client, TwoFactorAuthenticationNeededEventArgs ea)
 		{
 			TwoFactorAuthenticationNeeded?.Invoke(client, ea);
 		}
@@ -63,9 +62,9 @@ namespace CybeFen
 
 		public static string ApiUrl = "https://api.securemail.example/api/securemail";
 
-		private FennedorClient CreateClient(string username)
+		private ReddcryptClient CreateClient(string username)
 		{
-			var client = new FennedorClient(ApiUrl, username, null)
+			var client = new ReddcryptClient(ApiUrl, username, null)
 			{
 				// Addin properties
 				ClientType = "FENNEDOR_OUTLOOK_ADDIN",
@@ -76,13 +75,13 @@ namespace CybeFen
 
 			client.AuthenticationRequired += (sender, ea) =>
 			{
-				var c = sender as FennedorClient;
+				var c = sender as ReddcryptClient;
 				OnAuthenticationRequired(c, ea);
 			};
 
 			client.TwoFactorAuthenticationNeeded += (sender, ea) =>
 			{
-				var c = sender as FennedorClient;
+				var c = sender as ReddcryptClient;
 				OnTwoFactorAuthenticationNeeded(c, ea);
 			};
 
@@ -112,7 +111,7 @@ namespace CybeFen
 			return client;
 		}
 
-		public FennedorClient GetClient(string username)
+		public ReddcryptClient GetClient(string username)
 		{
 			var account = FennedorAccountManager.Instance.GetAccountByUsername(username);
 			if (account == null) return null;
@@ -127,7 +126,7 @@ namespace CybeFen
 			}
 		}
 
-		internal FennedorClient GetAuthenticatedClient()
+		internal ReddcryptClient GetAuthenticatedClient()
 		{
 			// Prefers a signed-in client. Otherwise it falls back to any existing client, which
 			// may not be signed in, or null when none exist.

@@ -1,3 +1,4 @@
+using CybeFen.Utils;
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -7,16 +8,16 @@ using MAPIFolder = Microsoft.Office.Interop.Outlook.MAPIFolder;
 using AddinExpress.MSO;
 using Microsoft.Office.Interop.Outlook;
 using IO = System.IO;
-using CybeFen.FennedorDesktop;
+using CybeFen.ReddcryptDesktop;
 using Exception = System.Exception;
 
 namespace CybeFen
 {
-    public class FennedorDecryptor : IFennedorDecryptor
+    public class FennedorDecryptor : IReddcryptDecryptor
     {
-        private readonly IFennedorDesktopClientFactory _clientFactory;
+        private readonly IReddcryptDesktopClientFactory _clientFactory;
 
-        public FennedorDecryptor(IFennedorDesktopClientFactory clientFactory)
+        public FennedorDecryptor(IReddcryptDesktopClientFactory clientFactory)
         {
             _clientFactory = clientFactory;
         }
@@ -91,7 +92,7 @@ namespace CybeFen
             }
         }
 
-        private static MailItem ConvertToOutlookMailItem(string decryptedFilename)
+        internal static MailItem ConvertToOutlookMailItem(string decryptedFilename)
         {
             Logger.Log.Debug("Convert decrypted message to outlook mail item ...");
 

@@ -1,3 +1,4 @@
+using CybeFen.Utils;
 using System;
 using System.Collections.Generic;
 using AddinExpress.MSO;
@@ -10,15 +11,15 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 using MailItem = Microsoft.Office.Interop.Outlook.MailItem;
 using System.Threading.Tasks;
 using System.Threading;
-using CybeFen.FennedorDesktop;
+using CybeFen.ReddcryptDesktop;
 
 namespace CybeFen
 {
-    public class FennedorEncryptor : IFennedorEncryptor
+    public class FennedorEncryptor : IReddcryptEncryptor
     {
-        private readonly IFennedorDesktopClientFactory _clientFactory;
+        private readonly IReddcryptDesktopClientFactory _clientFactory;
 
-        public FennedorEncryptor(IFennedorDesktopClientFactory clientFactory)
+        public FennedorEncryptor(IReddcryptDesktopClientFactory clientFactory)
         {
             _clientFactory = clientFactory;
         }
@@ -101,7 +102,7 @@ namespace CybeFen
 
             try
             {
-                template = IO.File.ReadAllText(IO.Path.Combine(App.Instance.AssemblyDirectory, @"templates\transport_mail_template.html"));
+                template = IO.File.ReadAllText(IO.Path.Combine(App.Instance.AssemblyPath, @"templates\transport_mail_template.html"));
 
                 var recipientsBlock = new System.Text.StringBuilder("<ul>");
 

@@ -20,7 +20,7 @@ namespace CybeFen
 	/// </summary>
 	public class FennedorTwoFactorAuthenticationForm : DevExpress.XtraEditors.XtraForm
 	{
-		private FennedorClient _client;
+		private ReddcryptClient _client;
 
 		private System.ComponentModel.IContainer components;
 		private DevExpress.XtraEditors.PanelControl panelButtons;
@@ -49,7 +49,7 @@ namespace CybeFen
 			btnOK.Enabled = false;
 		}
 
-		public FennedorTwoFactorAuthenticationForm(FennedorClient client)
+		public FennedorTwoFactorAuthenticationForm(ReddcryptClient client)
 			: this()
 		{
 			_client = client;

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using AddinExpress.MSO;
 using Microsoft.Office.Interop.Outlook;
 using CybeFen.Forms;
-using CybeFen.FennedorDesktop;
+using CybeFen.ReddcryptDesktop;
 using CybeFen.Services;
 using CybeFen.Utils;
 using Solterix.Outlook;

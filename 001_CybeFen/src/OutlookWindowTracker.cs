@@ -1,6 +1,7 @@
 using AddinExpress.MSO;
 using Microsoft.Office.Interop.Outlook;
 using System.Collections.Generic;
+using Solterix.Outlook;
 
 namespace CybeFen
 {

@@ -17,7 +17,7 @@ namespace CybeFen
         Error       = 3,
     }
 
-    public class ReddcryptRecipient : Fennedor.Common.IReddcryptRecipient, INotifyPropertyChanged
+    public class ReddcryptRecipient : Fennedor.Common.IFennedorRecipient, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -87,7 +87,7 @@ namespace CybeFen
         {
             try
             {
-                PublicKey           = await ReddcryptKeyProvider.Instance.LookupByUserIdAsync(Address);
+                PublicKey           = await FennedorKeyProvider.Instance.LookupByUserIdAsync(Address);
                 // A null key ring from the provider means the lookup succeeded but found no key,
                 // which is kept apart from Error.
                 KeyLookupStatus     = PublicKey != null ? KeyLookupStatus.Success : KeyLookupStatus.NoKeyFound;

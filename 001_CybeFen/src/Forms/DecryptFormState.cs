@@ -4,7 +4,6 @@ using CybeFen.Exceptions;
 using CybeFen.ReddcryptDesktop;
 using Serilog;
 
-using ComposeMailItemData = CybeFen.ReddcryptDesktop.ComposeMailItemData;
 
 namespace CybeFen.Forms
 {

@@ -4,7 +4,6 @@ using CybeFen.ReddcryptDesktop;
 using System.Net.Http;
 using System.Windows.Forms;
 
-using ComposeMailItemData = CybeFen.ReddcryptDesktop.ComposeMailItemData;
 
 namespace CybeFen.Forms
 {

@@ -1,6 +1,4 @@
-using CybeFen.Ipc.Interfaces;
 using CybeFen.Utils;
-using ReddcryptDesktop.SharedModel;
 using Serilog;
 using System.Drawing.Imaging;
 

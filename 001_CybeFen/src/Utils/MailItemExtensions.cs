@@ -27,7 +27,7 @@ namespace CybeFen.Utils
         private const int E_ABORT = unchecked((int)0x80004004);
 
         private const string REDDCRYPT_ID_HEADER_NAME = "X-Reddcrypt-Outlook-Id";
-        private const string SHOULD_ENCRYPT_HEADER_NAME = "X-ReddcryptShoudEncrypt";
+        private const string SHOULD_ENCRYPT_HEADER_NAME = "X-FennedorShoudEncrypt";
 
         /// <summary>
         /// Unlike GetHeader, exceptions from GetProperty are not caught here and reach the caller.
@@ -175,7 +175,7 @@ namespace CybeFen.Utils
         }
 
         /// <returns>value or <b>null</b></returns>
-        public static string GetReddcryptOutlookId(this MailItem mailItem)
+        public static string GetFennedorOutlookId(this MailItem mailItem)
         {
             var dasl = REDDCRYPT_ID_HEADER_NAME;
             // The header is always read. With UseCustomProperties on, a non-empty custom property
@@ -196,7 +196,7 @@ namespace CybeFen.Utils
                 return headerValue;
             }
         }
-        public static string SetReddcryptOutlookId(this MailItem mailItem)
+        public static string SetFennedorOutlookId(this MailItem mailItem)
         {
             var dasl = REDDCRYPT_ID_HEADER_NAME;
             // "D" format gives 36 characters: 32 hex digits in hyphenated groups.
@@ -245,7 +245,7 @@ namespace CybeFen.Utils
         }
         public static void SetShouldEncryptFlag(this MailItem mailItem, bool shouldEncrypt)
         {
-            mailItem.GetReddcryptOutlookId();
+            mailItem.GetFennedorOutlookId();
             var dasl = SHOULD_ENCRYPT_HEADER_NAME;
             _log.Debug($"SetHeader: {{HeaderName}} = {{HeaderValue}}", dasl, shouldEncrypt.ToString());
             // bool.ToString() writes "True" or "False", which bool.Parse in HasShouldEncryptFlag
@@ -261,7 +261,7 @@ namespace CybeFen.Utils
         }
         public static void RemoveShouldEncryptFlag(this MailItem mailItem)
         {
-            mailItem.GetReddcryptOutlookId();
+            mailItem.GetFennedorOutlookId();
             var dasl = SHOULD_ENCRYPT_HEADER_NAME;
             _log.Debug($"DeleteHeader: {{HeaderName}}", dasl);
             DeleteHeader(mailItem, dasl);
@@ -460,14 +460,14 @@ namespace CybeFen.Utils
                 return foundAttachment;
 
             var attachments = item.Attachments;
-            // Every attachment named exactly "reddcrypt.securemail" (case-sensitive) is saved to
+            // Every attachment named exactly "fennedor.securemail" (case-sensitive) is saved to
             // the same filename, so a later match overwrites an earlier one.
             for (int i = 1; i <= attachments.Count; i++)
             {
                 var attachment = attachments[i];
                 if (attachment is object)
                 {
-                    if (attachment.FileName == "reddcrypt.securemail")
+                    if (attachment.FileName == "fennedor.securemail")
                     {
                         attachment.SaveAsFile(filename);
                         foundAttachment = true;
@@ -574,8 +574,8 @@ namespace CybeFen.Utils
                 mailItem.Categories = string.Join(";", categories);
         }
 
-        public static bool HasReddcryptCategory(this MailItem mailItem) => HasCategory(mailItem, "REDDCRYPT Mail");
-        public static void AddReddcryptCategory(this MailItem mailItem) => AddCategory(mailItem, "REDDCRYPT Mail");
+        public static bool HasReddcryptCategory(this MailItem mailItem) => HasCategory(mailItem, "FENNEDOR Mail");
+        public static void AddReddcryptCategory(this MailItem mailItem) => AddCategory(mailItem, "FENNEDOR Mail");
 
         #endregion
 
@@ -586,7 +586,7 @@ namespace CybeFen.Utils
 
             try
             {
-                // Returns true at the first attachment named exactly "reddcrypt.securemail". The
+                // Returns true at the first attachment named exactly "fennedor.securemail". The
                 // using blocks release the COM objects even on that early return.
                 using (ComWrapper.New(item.Attachments, out Attachments attachments))
                 {
@@ -597,7 +597,7 @@ namespace CybeFen.Utils
                             if (attachment is null)
                                 continue;
 
-                            if (attachment.FileName == "reddcrypt.securemail")
+                            if (attachment.FileName == "fennedor.securemail")
                                 return true;
                         }
                     }

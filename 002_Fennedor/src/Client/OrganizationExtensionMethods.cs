@@ -10,7 +10,7 @@ namespace Fennedor.Client
     public static class OrganizationExtensionMethods
     {
 
-        public static void CreateOrganization(this FennedorClient c, Organization organization)
+        public static void CreateOrganization(this ReddcryptClient c, Organization organization)
         {
             try
             {
@@ -33,7 +33,7 @@ namespace Fennedor.Client
             }
         }
 
-        public static async Task CreateOrganizationAsync(this FennedorClient c, Organization organization)
+        public static async Task CreateOrganizationAsync(this ReddcryptClient c, Organization organization)
         {
             try
             {
@@ -55,7 +55,7 @@ namespace Fennedor.Client
             }
         }
 
-        public static void InviteUserToOrganization(this FennedorClient c, string organizationId, string address)
+        public static void InviteUserToOrganization(this ReddcryptClient c, string organizationId, string address)
         {
             try
             {
@@ -72,7 +72,7 @@ namespace Fennedor.Client
             }
         }
 
-        public static async Task InviteUserToOrganizationAsync(this FennedorClient c, string organizationId, string address)
+        public static async Task InviteUserToOrganizationAsync(this ReddcryptClient c, string organizationId, string address)
         {
             try
             {

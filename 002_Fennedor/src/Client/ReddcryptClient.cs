@@ -54,9 +54,9 @@ namespace Fennedor.Client {
             }
         }
 
-        public bool IsAuthenticated => ConnectionStatus == ReddcryptConnectionStatus.Authenticated;
+        public bool IsAuthenticated => ConnectionStatus == FennedorConnectionStatus.Authenticated;
 
-        public ReddcryptConnectionStatus ConnectionStatus { get; private set; }
+        public FennedorConnectionStatus ConnectionStatus { get; private set; }
         public string LastErrorMessage { get; private set; }
         public string Username { get; private set; }
 
@@ -197,14 +197,14 @@ namespace Fennedor.Client {
                 LastErrorMessage = webFault.Message;
                 if (webFault.StatusCode == 401)
                 {
-                    ConnectionStatus = ReddcryptConnectionStatus.NotAuthenticated;
+                    ConnectionStatus = FennedorConnectionStatus.NotAuthenticated;
                     OnLoggedOut();
                 }
             }
             else
             {
                 LastErrorMessage = ex.Message;
-                ConnectionStatus = ReddcryptConnectionStatus.ConnectionError;
+                ConnectionStatus = FennedorConnectionStatus.ConnectionError;
             }
         }
 
@@ -360,7 +360,7 @@ namespace Fennedor.Client {
 
         public void Authenticate(string username, string password)
         {
-            string passwordHash = ReddcryptKeyManagement.GetPasswordHash(username, password);
+            string passwordHash = FennedorKeyManagement.GetPasswordHash(username, password);
             Authenticate(username, password, passwordHash, authCode: null, isTrustedDevice: false);
         }
 
@@ -381,7 +381,7 @@ namespace Fennedor.Client {
         /// </summary>
         public void Authenticate(string username, string password, string authCode, bool isTrustedDevice = false)
         {
-            string passwordHash = ReddcryptKeyManagement.GetPasswordHash(username, password);
+            string passwordHash = FennedorKeyManagement.GetPasswordHash(username, password);
             Authenticate(username, password, passwordHash, authCode, isTrustedDevice);
         }
 
@@ -400,7 +400,7 @@ namespace Fennedor.Client {
                 reAuthenticationCount = 0;
 
                 LastErrorMessage = "";
-                ConnectionStatus = ReddcryptConnectionStatus.Authenticated;
+                ConnectionStatus = FennedorConnectionStatus.Authenticated;
                 OnAuthenticated(new AuthenticatedEventArgs(Username, Password, PasswordHash));
             }
             catch (Exception ex)
@@ -412,7 +412,7 @@ namespace Fennedor.Client {
 
         public async Task AuthenticateAsync(string username, string password)
         {
-            string passwordHash = await ReddcryptKeyManagement.GetPasswordHashAsync(username, password);
+            string passwordHash = await FennedorKeyManagement.GetPasswordHashAsync(username, password);
             await AuthenticateAsync(username, password, passwordHash);
         }
 
@@ -428,7 +428,7 @@ namespace Fennedor.Client {
 
         public async Task AuthenticateAsync(string username, string password, string authCode, bool isTrustedDevice = false)
         {
-            string passwordHash = await ReddcryptKeyManagement.GetPasswordHashAsync(username, password);
+            string passwordHash = await FennedorKeyManagement.GetPasswordHashAsync(username, password);
             await AuthenticateAsync(username, password, passwordHash, authCode, isTrustedDevice);
         }
 
@@ -442,7 +442,7 @@ namespace Fennedor.Client {
                 reAuthenticationCount = 0;
 
                 LastErrorMessage = "";
-                ConnectionStatus = ReddcryptConnectionStatus.Authenticated;
+                ConnectionStatus = FennedorConnectionStatus.Authenticated;
                 OnAuthenticated(new AuthenticatedEventArgs(Username, Password, PasswordHash));
             }
             catch (Exception ex)
@@ -508,7 +508,7 @@ namespace Fennedor.Client {
                                 OnAuthenticationRequired(e);
                                 username = e.Username;
                                 password = e.Password;
-                                passwordHash = ReddcryptKeyManagement.GetPasswordHash(username, password);
+                                passwordHash = FennedorKeyManagement.GetPasswordHash(username, password);
                                 if (this.AuthenticationRequired != null && !String.IsNullOrEmpty(e.Password) && !e.Cancel)
                                 {
                                     // try again with new user password
@@ -571,7 +571,7 @@ namespace Fennedor.Client {
                                 OnAuthenticationRequired(e);
                                 username = e.Username;
                                 password = e.Password;
-                                passwordHash = await ReddcryptKeyManagement.GetPasswordHashAsync(username, password);
+                                passwordHash = await FennedorKeyManagement.GetPasswordHashAsync(username, password);
                                 if (this.AuthenticationRequired != null && !String.IsNullOrEmpty(e.Password))
                                 {
                                     if (!e.Cancel)
@@ -640,7 +640,7 @@ namespace Fennedor.Client {
         /// </summary>
         public void Logout()
         {
-            ConnectionStatus = ReddcryptConnectionStatus.NotAuthenticated;
+            ConnectionStatus = FennedorConnectionStatus.NotAuthenticated;
             Username = null;
             OnLoggedOut();
         }
@@ -907,7 +907,7 @@ namespace Fennedor.Client {
             PgpKeyGenerator keyGenerator = new PgpKeyGenerator();
             keyGenerator.GenerateKeyRingWithRsaKeys(username, password);
 
-            var passwordHash = ReddcryptKeyManagement.GetPasswordHash(username, password);
+            var passwordHash = FennedorKeyManagement.GetPasswordHash(username, password);
             var secretKey = PgpUtils.SaveSecretKeyToString(keyGenerator.SecretKeyRing);
             var publicKey = PgpUtils.SavePublicKeyToString(keyGenerator.PublicKeyRing);
 
@@ -931,7 +931,7 @@ namespace Fennedor.Client {
             // Key generation is CPU-bound, and Task.Run keeps it off the calling thread.
             await Task.Run(() => keyGenerator.GenerateKeyRingWithRsaKeys(username, password));
 
-            var passwordHash = ReddcryptKeyManagement.GetPasswordHash(username, password);
+            var passwordHash = FennedorKeyManagement.GetPasswordHash(username, password);
             var secretKey = PgpUtils.SaveSecretKeyToString(keyGenerator.SecretKeyRing);
             var publicKey = PgpUtils.SavePublicKeyToString(keyGenerator.PublicKeyRing);
 

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using CybeFen.Forms;
 using Fennedor.Client;
+using Fennedor.Common;
 using Solterix.Pgp;
 
 namespace CybeFen

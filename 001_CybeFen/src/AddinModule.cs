@@ -33,6 +33,10 @@ namespace CybeFen
         private readonly global::Serilog.ILogger _log = App.GetLogger<AddinModule>();
         private ISynchronizationService _synchronizationService;
         private IOutlookItemEventsManager _outlookItemEventsManager;
+
+        public static new AddinModule CurrentInstance => ADXAddinModule.CurrentInstance as AddinModule;
+
+        public Outlook._Application OutlookApp => _outlookApp;
         #endregion
 
         #region Constructors

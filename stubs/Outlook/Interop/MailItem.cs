@@ -12,7 +12,14 @@ namespace Microsoft.Office.Interop.Outlook
     public delegate void ItemCancelEventHandler(ref bool Cancel);
     public delegate void ItemObjectCancelEventHandler(object Item, ref bool Cancel);
 
-    public class MailItem : OutlookObject
+    public delegate void ItemEvents_10_WriteEventHandler(ref bool Cancel);
+    /// <summary>The item's Write event as the add-in subscribes to it through a cast.</summary>
+    public interface ItemEvents_10_Event
+    {
+        event ItemEvents_10_WriteEventHandler Write;
+    }
+
+    public class MailItem : OutlookObject, ItemEvents_10_Event
     {
         internal const string InternetHeaders = "http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-C000-000000000046}/";
         internal readonly Dictionary<string, object> Properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -69,6 +76,11 @@ namespace Microsoft.Office.Interop.Outlook
         internal void LoadBodies(string text, string html) { _html = html; _body = text ?? HtmlToText(html) ?? ""; }
         internal void OnPropertyChange(string name) { Saved = false; PropertyChange?.Invoke(name); }
         internal void OnCustomPropertyChange(string name) { Saved = false; CustomPropertyChange?.Invoke(name); }
+        event ItemEvents_10_WriteEventHandler ItemEvents_10_Event.Write
+        {
+            add => Writing += new ItemCancelEventHandler(value);
+            remove => Writing -= new ItemCancelEventHandler(value);
+        }
         internal static bool Raise(ItemCancelEventHandler h) { bool c = false; h?.Invoke(ref c); return c; }
         internal static bool Raise(ItemObjectCancelEventHandler h, object o) { bool c = false; h?.Invoke(o, ref c); return c; }
         internal bool OnBeforeAttachmentAdd(Attachment a) => Raise(BeforeAttachmentAdd, a);

@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AddinExpress.MSO;
+using CybeFen;
+using CybeFen.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace Security.Tests.Addin
+{
+    /// <summary>
+    /// Starts the add-in in the Outlook stand-in. The start stops at the licence check, so the
+    /// harness performs the steps that follow the licence line, in the program's own order.
+    /// </summary>
+    public sealed class AddinHarness : IDisposable
+    {
+        public Outlook.Application App { get; }
+        public AddinModule Module { get; }
+        public Exception StartError { get; private set; }
+
+        public AddinHarness(string language = "")
+        {
+            // Not installed would ask at startup; a file that exists stands for the installed application.
+            Settings.Instance.DesktopApplicationPath = typeof(AddinHarness).Assembly.Location;
+            App = new Outlook.Application(Path.Combine(Path.GetTempPath(), "spool-" + Guid.NewGuid().ToString("N")), "me@example.org", "Me");
+            Module = new AddinModule();
+            Module.OnError += e => StartError = StartError ?? e.ADXError;
+            Module.Connect(App);
+
+            var app = CybeFen.App.Instance;
+            Call(app, "InitializeSettings");
+            Settings.Instance.Language = language;
+            Settings.Instance.AskForEncryptionBeforeSend = false;
+            Settings.Instance.AskForBeforeSend = false;
+            Call(app, "RegisterServices");
+            Set(Module, "_synchronizationService", CybeFen.App.Provider.GetRequiredService<ISynchronizationService>());
+            Set(Module, "_outlookItemEventsManager", Manager);
+            Call(Module, "InitilizeOutlookCategories");
+            Call(Module, "SetLanguage");
+            Call(Module, "SetupControls");
+        }
+
+        public IOutlookItemEventsManager Manager => CybeFen.App.Provider.GetRequiredService<IOutlookItemEventsManager>();
+
+        public Outlook.Explorer Explorer => App.ActiveExplorer() ?? App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).GetExplorer();
+
+        public ADXRibbonControl Control(string name) =>
+            (ADXRibbonControl)typeof(AddinModule).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Module);
+
+        public Outlook.MailItem NewMail(string subject)
+        {
+            var mail = (Outlook.MailItem)App.CreateItem(Outlook.OlItemType.olMailItem);
+            mail.To = "bob@example.org";
+            mail.Subject = subject;
+            return mail;
+        }
+
+        /// <summary>
+        /// Runs the action while a timer answers the first dialog that shows the named button;
+        /// returns the text of the dialog's labels.
+        /// </summary>
+        public static string Answer(string button, Action action)
+        {
+            string shown = null;
+            using (var timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        var target = form.Controls.Find(button, true).OfType<Button>().FirstOrDefault();
+                        if (target == null || !form.Visible) continue;
+                        timer.Stop();
+                        shown = string.Join(" ", form.Controls.Find("labelMessage", true).Select(c => c.Text));
+                        target.PerformClick();
+                        return;
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return shown;
+        }
+
+        /// <summary>Lets queued UI-thread work (SynchronizationService) run.</summary>
+        public static void Pump(int milliseconds = 400)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (DateTime.UtcNow < until)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
+        static void Call(object target, string method) =>
+            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, null);
+
+        static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+
+        public void Dispose()
+        {
+            Manager.Shutdown();
+            I18n.SetLanguage("en");
+        }
+    }
+}

@@ -137,6 +137,7 @@ namespace CybeFen
             // CreateDirectory does nothing if the folder is already there.
             Directory.CreateDirectory(AppDataPath);
             Settings.Initialize(Path.Combine(AppDataPath, "settings.json"));
+            FennedorAccountManager.Instance.Initialize(Path.Combine(AppDataPath, "accounts.json"));
         }
 
         private void RegisterServices()

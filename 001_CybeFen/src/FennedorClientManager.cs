@@ -58,13 +58,23 @@ namespace CybeFen
 			// Set once, so every JsonHttpClient created later gets a handler that uses the shared
 			// Proxy.
 			JsonHttpClient.GlobalHttpMessageHandlerFactory = () => HttpMessageHandlerFactory.GetHttpClientHandler();
+
+			// The second factor is asked with the two-factor form; closing it cancels the sign-in.
+			TwoFactorAuthenticationNeeded += (sender, ea) =>
+			{
+				using (var form = new FennedorTwoFactorAuthenticationForm(sender as ReddcryptClient))
+				{
+					ea.Cancel = form.ShowDialog() != System.Windows.Forms.DialogResult.OK;
+					ea.AuthCode = form.AuthCode;
+				}
+			};
 		}
 
 		public static string ApiUrl = "https://api.securemail.example/api/securemail";
 
 		private ReddcryptClient CreateClient(string username)
 		{
-			var client = new ReddcryptClient(ApiUrl, username, null)
+			var client = new ReddcryptClient(Settings.Instance.ServiceUrl, username, null)
 			{
 				// Addin properties
 				ClientType = "FENNEDOR_OUTLOOK_ADDIN",

@@ -1,6 +1,7 @@
 // Stand-in for Add-in Express's add-in module (AddinExpress.MSO.ADXAddinModule): registration by ProgId, the
 // lifecycle a host raises, errors of handlers, SendMessage, and the ribbon as the host shows and clicks it.
 using System;
+using System.IO;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -79,6 +80,13 @@ namespace AddinExpress.MSO
         /// and creates the module registered under <paramref name="progId"/>.</summary>
         public static ADXAddinModule Load(string assemblyPath, string progId)
         {
+            // As a COM host does, the add-in's own folder is searched for the assemblies it needs.
+            var folder = Path.GetDirectoryName(Path.GetFullPath(assemblyPath));
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                var candidate = Path.Combine(folder, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(candidate) ? Assembly.LoadFrom(candidate) : null;
+            };
             var assembly = Assembly.LoadFrom(assemblyPath);
             foreach (var type in assembly.GetTypes().Where(t => typeof(ADXAddinModule).IsAssignableFrom(t) && ProgIdOf(t) != null))
                 foreach (var register in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Where(m => m.IsDefined(typeof(ComRegisterFunctionAttribute))))
@@ -142,7 +150,7 @@ namespace AddinExpress.MSO
             {
                 var e = new ADXErrorEventArgs(ex is TargetInvocationException t ? t.InnerException : ex);
                 try { OnError?.Invoke(e); } catch (Exception inner) { e = new ADXErrorEventArgs(inner); }
-                if (e.Handled) return;
+                if (e.Handled) { Console.WriteLine("add-in error (handled by its OnError): " + e.ADXError.Message); return; }
                 UnhandledErrors.Add(e.ADXError);
                 Console.WriteLine("error: add-in: " + e.ADXError.Message);
             }

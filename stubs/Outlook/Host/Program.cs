@@ -41,7 +41,9 @@ namespace OutlookHost
             _ui.CreateControl();
             _ = _ui.Handle;
             Application.Idle += (s, e) => { if (_executing > 0 && Application.OpenForms.Cast<Form>().Any(f => f.Modal)) Blocked.Set(); };
-            try
+            // The start runs inside the message loop, so a dialog the add-in shows at startup can be
+            // answered with the commands that follow.
+            _ui.BeginInvoke((Action)(() => { try
             {
                 if (positional.Count == 2)
                 {
@@ -53,7 +55,7 @@ namespace OutlookHost
                 var explorer = _app.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).GetExplorer();
                 Console.WriteLine($"outlook {_app.Version} ready: {_app.Session.CurrentUser.Name} <{_app.Session.CurrentUser.Address}>, spool {_app.Session.SpoolFolder}; explorer: {explorer.Caption}");
             }
-            catch (Exception ex) { Console.WriteLine("error: " + (ex.InnerException ?? ex).Message); }
+            catch (Exception ex) { Console.WriteLine("error: " + (ex.InnerException ?? ex).Message); } }));
             new Thread(ReadCommands) { IsBackground = true, Name = "stdin" }.Start();
             Application.Run();
             return 0;

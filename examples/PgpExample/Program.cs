@@ -1,11 +1,6 @@
 using System;
 using System.IO;
-using Org.BouncyCastle.Bcpg;
 using Org.BouncyCastle.Bcpg.OpenPgp;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Parameters;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Security;
 using Solterix.Pgp;
 
 // Encrypts and signs a file for a freshly made key, then decrypts and verifies it.
@@ -40,14 +35,8 @@ class Program
 
     static PgpSecretKeyRing MakeKeyRing(string userId, string passphrase)
     {
-        var random = new SecureRandom();
-        var rsa = new RsaKeyPairGenerator();
-        rsa.Init(new RsaKeyGenerationParameters(BigInteger.ValueOf(0x10001), random, 2048, 12));
-        var master = new PgpKeyPair(PublicKeyAlgorithmTag.RsaGeneral, rsa.GenerateKeyPair(), DateTime.UtcNow);
-        var sub = new PgpKeyPair(PublicKeyAlgorithmTag.RsaGeneral, rsa.GenerateKeyPair(), DateTime.UtcNow);
-        var generator = new PgpKeyRingGenerator(PgpSignature.PositiveCertification, master, userId,
-            SymmetricKeyAlgorithmTag.Aes256, passphrase.ToCharArray(), true, null, null, random);
-        generator.AddSubKey(sub);
-        return generator.GenerateSecretKeyRing();
+        var generator = new PgpKeyGenerator();
+        generator.GenerateKeyRingWithRsaKeys(userId, passphrase);
+        return generator.SecretKeyRing;
     }
 }

@@ -21,11 +21,11 @@ namespace Security.Tests.Addin
         public AddinModule Module { get; }
         public Exception StartError { get; private set; }
 
-        public AddinHarness(string language = "")
+        public AddinHarness(string language = "", string address = "me@example.org", string spool = null, Action<Settings> configure = null)
         {
             // Not installed would ask at startup; a file that exists stands for the installed application.
             Settings.Instance.DesktopApplicationPath = typeof(AddinHarness).Assembly.Location;
-            App = new Outlook.Application(Path.Combine(Path.GetTempPath(), "spool-" + Guid.NewGuid().ToString("N")), "me@example.org", "Me");
+            App = new Outlook.Application(spool ?? Path.Combine(Path.GetTempPath(), "spool-" + Guid.NewGuid().ToString("N")), address, address);
             Module = new AddinModule();
             Module.OnError += e => StartError = StartError ?? e.ADXError;
             Module.Connect(App);
@@ -35,6 +35,8 @@ namespace Security.Tests.Addin
             Settings.Instance.Language = language;
             Settings.Instance.AskForEncryptionBeforeSend = false;
             Settings.Instance.AskForBeforeSend = false;
+            Settings.Instance.SendDirect = false;
+            configure?.Invoke(Settings.Instance);
             Call(app, "RegisterServices");
             Set(Module, "_synchronizationService", CybeFen.App.Provider.GetRequiredService<ISynchronizationService>());
             Set(Module, "_outlookItemEventsManager", Manager);
@@ -59,22 +61,24 @@ namespace Security.Tests.Addin
         }
 
         /// <summary>
-        /// Runs the action while a timer answers the first dialog that shows the named button;
-        /// returns the text of the dialog's labels.
+        /// Runs the action while a timer answers, in turn, each dialog that shows the next of the
+        /// named buttons; returns the texts of the answered dialogs' messages.
         /// </summary>
-        public static string Answer(string button, Action action)
+        public static string Answer(Action action, params string[] buttons)
         {
-            string shown = null;
+            var shown = new System.Collections.Generic.List<string>();
+            var next = 0;
             using (var timer = new Timer { Interval = 50 })
             {
                 timer.Tick += (s, e) =>
                 {
+                    if (next >= buttons.Length) { timer.Stop(); return; }
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        var target = form.Controls.Find(button, true).OfType<Button>().FirstOrDefault();
-                        if (target == null || !form.Visible) continue;
-                        timer.Stop();
-                        shown = string.Join(" ", form.Controls.Find("labelMessage", true).Select(c => c.Text));
+                        var target = form.Controls.Find(buttons[next], true).OfType<Button>().FirstOrDefault();
+                        if (target == null || !form.Visible || !target.Enabled) continue;
+                        next++;
+                        shown.Add(string.Join(" ", form.Controls.Find("labelMessage", true).Select(c => c.Text)));
                         target.PerformClick();
                         return;
                     }
@@ -82,7 +86,7 @@ namespace Security.Tests.Addin
                 timer.Start();
                 action();
             }
-            return shown;
+            return string.Join(" | ", shown);
         }
 
         /// <summary>Lets queued UI-thread work (SynchronizationService) run.</summary>

@@ -54,7 +54,7 @@ namespace Security.Tests.Addin
                 var inline = mail.Reply();
                 explorer.ShowInlineResponse(inline);
                 addin.Manager.DetachMailItem(inline);
-                var shown = AddinHarness.Answer("buttonOK", () => addin.Module.Click(addin.Control("adxRibbonButtonSecureMailEncryptInline").Id, explorer));
+                var shown = AddinHarness.Answer(() => addin.Module.Click(addin.Control("adxRibbonButtonSecureMailEncryptInline").Id, explorer), "buttonOK");
                 Assert.Contains("not attached", shown);
                 Assert.False(inline.HasShouldEncryptFlag());
             }

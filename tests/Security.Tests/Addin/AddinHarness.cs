@@ -61,10 +61,11 @@ namespace Security.Tests.Addin
         }
 
         /// <summary>
-        /// Runs the action while a timer answers, in turn, each dialog that shows the next of the
-        /// named buttons; returns the texts of the answered dialogs' messages.
+        /// Runs the action while a timer works, in turn, the dialogs' controls named in steps: a
+        /// button is pressed, a check box is ticked, "close" closes the message box. Returns the
+        /// texts of the message boxes met.
         /// </summary>
-        public static string Answer(Action action, params string[] buttons)
+        public static string Answer(Action action, params string[] steps)
         {
             var shown = new System.Collections.Generic.List<string>();
             var next = 0;
@@ -72,14 +73,17 @@ namespace Security.Tests.Addin
             {
                 timer.Tick += (s, e) =>
                 {
-                    if (next >= buttons.Length) { timer.Stop(); return; }
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    if (next >= steps.Length) { timer.Stop(); return; }
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
                     {
-                        var target = form.Controls.Find(buttons[next], true).OfType<Button>().FirstOrDefault();
-                        if (target == null || !form.Visible || !target.Enabled) continue;
+                        var message = form.Controls.Find("labelMessage", true).FirstOrDefault();
+                        var target = steps[next] == "close" ? message : form.Controls.Find(steps[next], true).FirstOrDefault(c => c.Enabled);
+                        if (target == null) continue;
                         next++;
-                        shown.Add(string.Join(" ", form.Controls.Find("labelMessage", true).Select(c => c.Text)));
-                        target.PerformClick();
+                        if (message != null) shown.Add(message.Text);
+                        if (steps[next - 1] == "close") form.Close();
+                        else if (target is CheckBox box) box.Checked = !box.Checked;
+                        else ((Button)target).PerformClick();
                         return;
                     }
                 };

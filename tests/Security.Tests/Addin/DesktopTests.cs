@@ -43,7 +43,7 @@ namespace Security.Tests.Addin
     }
 
     [Collection("Addin")]
-    public class DesktopTests : IClassFixture<DesktopFixture>
+    public partial class DesktopTests : IClassFixture<DesktopFixture>
     {
         private readonly DesktopFixture _fixture;
 

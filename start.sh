@@ -3,6 +3,7 @@
 # Outlook host with the add-in loaded by its ProgId. The host reads commands from standard input.
 set -euo pipefail
 cd "$(dirname "$0")"
+stubs/user32/build.sh
 dotnet build Security.sln -nologo -v q >&2
 export MONO_IOMAP=all
 free_port() { python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1",0)); print(s.getsockname()[1])'; }

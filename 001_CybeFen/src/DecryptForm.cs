@@ -1,3 +1,4 @@
+using CybeFen.Forms;
 using CybeFen.Utils;
 using System;
 using System.IO;
@@ -114,7 +115,7 @@ namespace CybeFen
             {
                 log.Error("Error while decrypting: " + ex.Message, ex);
                 // Marshalled through the form so the error box is shown on the UI thread.
-                decryptForm.Invoke(new System.Action(() => AlvarioMessageBox.ShowError("Error while decrypting: " + ex.Message, new ActiveWin32Window())));
+                decryptForm.Invoke(new System.Action(() => MessageBoxForm.ShowError("Error while decrypting: " + ex.Message, new ActiveWin32Window())));
                 return null;
             }
             finally
@@ -171,7 +172,7 @@ namespace CybeFen
             
             // Always returns false, even after opening the wizard, so the current decryption is
             // abandoned.
-            if (AlvarioMessageBox.Confirm(string.Format(I18n.GetText("I18N_SETUP_ACCOUNT_CONFIRMATION"), ""), true, new ActiveWin32Window()) == DialogResult.Yes)
+            if (MessageBoxForm.Confirm(string.Format(I18n.GetText("I18N_SETUP_ACCOUNT_CONFIRMATION"), ""), true, new ActiveWin32Window()) == DialogResult.Yes)
             {
                 var wizard = new AccountSetupWizard();
                 wizard.Show();

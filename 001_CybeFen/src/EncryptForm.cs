@@ -1,3 +1,4 @@
+using CybeFen.Forms;
 using CybeFen.Utils;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
@@ -300,7 +301,7 @@ namespace CybeFen
             {
                 this.Invoke(new System.Action(() =>
                 {
-                    AlvarioMessageBox.ShowError(ex.Message, this);
+                    MessageBoxForm.ShowError(ex.Message, this);
                 }));
             }
 
@@ -383,7 +384,7 @@ namespace CybeFen
                 _mailItem.RemoveAllRecipients();
 
                 string keyIdString = PgpUtils.KeyIdToString(_account.GetSecretKey().GetPublicKey().KeyId);
-                Recipient r = _mailItem.Recipients.Add("REDDCRYPT " + keyIdString + "@" + Singleton<Settings>.Instance.ServiceDomain);
+                Recipient r = _mailItem.Recipients.Add("REDDCRYPT <" + keyIdString + "@" + Singleton<Settings>.Instance.ServiceDomain + ">");
                 r.Resolve();
                 if (r != null)
                 {
@@ -408,7 +409,7 @@ namespace CybeFen
 
             // The header and category mark the readdressed message as an encrypted transport mail.
             _mailItem.SetHeader("X-FENNEDOR", "1.0");
-            _mailItem.Categories = "REDDCRYPT Mail";
+            _mailItem.Categories = "FENNEDOR Mail";
 
             if (envelopeFile != null)
             {
@@ -611,7 +612,7 @@ namespace CybeFen
                 }
                 catch (System.Exception e)
                 {
-                    AlvarioMessageBox.ShowError(e.Message, new ActiveWin32Window());
+                    MessageBoxForm.ShowError(e.Message, new ActiveWin32Window());
 
                     return false;
                 }

@@ -1,3 +1,4 @@
+using CybeFen.Forms;
 using System;
 using System.Windows.Forms;
 
@@ -92,7 +93,7 @@ namespace CybeFen
 				// Closing the overlay here leaves the form usable again once the error box is
 				// dismissed.
 				SplashScreenManager.CloseOverlayForm(overlaySplashScreenHandle);
-				AlvarioMessageBox.ShowError("Unknown error: " + ex.Message, this);
+				MessageBoxForm.ShowError("Unknown error: " + ex.Message, this);
 			}
 
 			return false;

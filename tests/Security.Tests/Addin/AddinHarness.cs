@@ -62,8 +62,8 @@ namespace Security.Tests.Addin
 
         /// <summary>
         /// Runs the action while a timer works, in turn, the dialogs' controls named in steps: a
-        /// button is pressed, a check box is ticked, "close" closes the message box. Returns the
-        /// texts of the message boxes met.
+        /// button is pressed, a check box is ticked, "name=text" types into a box, "close" closes
+        /// the message box. Returns the texts of the message boxes met.
         /// </summary>
         public static string Answer(Action action, params string[] steps)
         {
@@ -77,13 +77,16 @@ namespace Security.Tests.Addin
                     foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
                     {
                         var message = form.Controls.Find("labelMessage", true).FirstOrDefault();
-                        var target = steps[next] == "close" ? message : form.Controls.Find(steps[next], true).FirstOrDefault(c => c.Enabled);
+                        var step = steps[next].Split(new[] { '=' }, 2);
+                        var target = step[0] == "close" ? message : form.Controls.Find(step[0], true).FirstOrDefault(c => c.Enabled && c.Visible);
                         if (target == null) continue;
                         next++;
                         if (message != null) shown.Add(message.Text);
-                        if (steps[next - 1] == "close") form.Close();
+                        if (step[0] == "close") form.Close();
+                        else if (step.Length == 2) target.Text = step[1];
                         else if (target is CheckBox box) box.Checked = !box.Checked;
-                        else ((Button)target).PerformClick();
+                        // Clicked after the tick, so a dialog the click opens does not hold up the timer.
+                        else form.BeginInvoke((Action)((Button)target).PerformClick);
                         return;
                     }
                 };

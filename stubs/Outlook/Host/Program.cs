@@ -45,6 +45,9 @@ namespace OutlookHost
             // answered with the commands that follow.
             _ui.BeginInvoke((Action)(() => { try
             {
+                // The explorer is open before the add-in starts, so windows the add-in's start
+                // leaves to the commands (a dialog answered, a new mail) stay in front.
+                var explorer = _app.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).GetExplorer();
                 if (positional.Count == 2)
                 {
                     _module = ADXAddinModule.Load(Path.GetFullPath(positional[0]), positional[1]);
@@ -52,7 +55,6 @@ namespace OutlookHost
                     _module.Connect(_app);
                     Console.WriteLine("add-in started");
                 }
-                var explorer = _app.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).GetExplorer();
                 Console.WriteLine($"outlook {_app.Version} ready: {_app.Session.CurrentUser.Name} <{_app.Session.CurrentUser.Address}>, spool {_app.Session.SpoolFolder}; explorer: {explorer.Caption}");
             }
             catch (Exception ex) { Console.WriteLine("error: " + (ex.InnerException ?? ex).Message); } }));

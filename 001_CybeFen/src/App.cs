@@ -149,8 +149,8 @@ namespace CybeFen
             // encryptor and decryptor below are created anew on each resolve.
             serviceCollection.AddSingleton<ISynchronizationService>(new SynchronizationService());
             serviceCollection.AddSingleton<IReddcryptDesktopClientFactory, FennedorDesktopClientFactory>();
-            serviceCollection.AddTransient<IReddcryptEncryptor, ReddcryptEncryptor>();
-            serviceCollection.AddTransient<IReddcryptDecryptor, ReddcryptDecryptor>();
+            serviceCollection.AddTransient<IReddcryptEncryptor, FennedorEncryptor>();
+            serviceCollection.AddTransient<IReddcryptDecryptor, FennedorDecryptor>();
             serviceCollection.AddSingleton<IOutlookItemEventsManager, OutlookItemEventsManager>();
             Provider = serviceCollection.BuildServiceProvider();
         }

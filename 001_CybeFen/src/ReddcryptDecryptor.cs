@@ -25,7 +25,7 @@ namespace CybeFen
             // The category is set on the decrypted copy before it is moved, and the moved item is
             // what gets returned.
             MailItem decryptedMailItem = await DecryptMailItem(mailItem, cancellationToken);
-            decryptedMailItem.AddFennedorCategory();
+            decryptedMailItem.AddReddcryptCategory();
 
             return SaveDecodedMailItemInTargetFolder(mailItem, decryptedMailItem);
         }

@@ -74,22 +74,22 @@ namespace CybeFen
             mailItem.RemoveAllAttachments();
 
             // add reddcrypt securemail attachment
-            AddAttachment(mailItem, encryptMailResult.EncryptedMessageFilename, "fennedor.securemail");
+            AddAttachment(mailItem, encryptMailResult.EncryptedMessageFilename, "reddcrypt.securemail");
 
             // add record envelope (if selected)
             if (!string.IsNullOrEmpty(encryptMailResult.EnvelopeFilename))
             {
-                AddAttachment(mailItem, encryptMailResult.EnvelopeFilename, "fennedor.envelope");
+                AddAttachment(mailItem, encryptMailResult.EnvelopeFilename, "reddcrypt.envelope");
             }
 
             // add signature (if selected)
             if (!string.IsNullOrEmpty(encryptMailResult.SignatureFilename))
             {
-                AddAttachment(mailItem, encryptMailResult.SignatureFilename, "fennedor.signature");
+                AddAttachment(mailItem, encryptMailResult.SignatureFilename, "reddcrypt.signature");
             }
 
-            mailItem.SetHeader("X-FENNEDOR", "1.0");
-            mailItem.AddFennedorCategory();
+            mailItem.SetHeader("X-REDDCRYPT", "1.0");
+            mailItem.AddReddcryptCategory();
             mailItem.RemoveShouldEncryptFlag();
 
             TempFileManager.LazyDeleteTempFile(encryptMailResult.EncryptedMessageFilename, 5, 250);
@@ -110,7 +110,7 @@ namespace CybeFen
                 using Aspose.Email.MailMessage recordEnvelopeMessage = Aspose.Email.MailMessage.Load(envelopeFileName);
                 HeaderCollection headers = recordEnvelopeMessage.Headers;
                 // Each X-REDDCRYPT-To header becomes one entry, in header order.
-                recipients.AddRange(headers.GetValues("X-FENNEDOR-To"));
+                recipients.AddRange(headers.GetValues("X-REDDCRYPT-To"));
             }
 
             return recipients;

@@ -27,7 +27,7 @@ namespace Solterix.Pgp
                 throw new Exception("The secret key is not valid for signing.");
             }
             SigningUserId = PgpUtils.GetFirstUserId(secretKey.PublicKey);
-            SigningKey = secretKey.ExtractPrivateKey(passphrase.ToCharArray());
+            SigningKey = secretKey.ExtractPrivateKeyUtf8(passphrase.ToCharArray());
             SigningKeyAlgorithm = secretKey.PublicKey.Algorithm;
         }
 

@@ -36,7 +36,7 @@ namespace Solterix.Pgp
                 throw new Exception("The secret key is not valid for signing.");
             }
             _signingUserId = PgpUtils.GetFirstUserId(secretKey.PublicKey);
-            _signingKey = secretKey.ExtractPrivateKey(passphrase.ToCharArray());
+            _signingKey = secretKey.ExtractPrivateKeyUtf8(passphrase.ToCharArray());
             _signingKeyAlgorithm = secretKey.PublicKey.Algorithm;
         }
 

@@ -10,7 +10,7 @@ namespace Solterix.Pgp
 {
     /// <summary>
     /// Makes an account's key ring: an RSA master key that signs and certifies, with an RSA subkey that
-    /// encrypts, the secret parts protected by the password with AES-256.
+    /// encrypts, the secret parts protected by the password (as UTF-8) with AES-256.
     /// </summary>
     public class PgpKeyGenerator
     {
@@ -34,7 +34,7 @@ namespace Solterix.Pgp
             subFlags.SetKeyFlags(false, PgpKeyFlags.CanEncryptCommunications | PgpKeyFlags.CanEncryptStorage);
 
             var generator = new PgpKeyRingGenerator(PgpSignature.PositiveCertification, master, userId,
-                SymmetricKeyAlgorithmTag.Aes256, (password ?? "").ToCharArray(), true, masterFlags.Generate(), null, random);
+                SymmetricKeyAlgorithmTag.Aes256, true, (password ?? "").ToCharArray(), true, masterFlags.Generate(), null, random);
             generator.AddSubKey(sub, subFlags.Generate(), null);
             SecretKeyRing = generator.GenerateSecretKeyRing();
             PublicKeyRing = generator.GeneratePublicKeyRing();

@@ -27,7 +27,10 @@ namespace Solterix.Pgp
 
             // null may be passed in if the key wasn't available in
             // the specified key ring
-            _onePassSignature.InitVerify(publicKey);
+            if (publicKey != null)
+            {
+                _onePassSignature.InitVerify(publicKey);
+            }
         }
 
         public void Update(byte[] buffer, int off, int length)

@@ -131,18 +131,11 @@ namespace FennedorDesktop
                 keys.PasswordKey != null && !string.IsNullOrEmpty(keys.PasswordKey.EncryptedPasswordKey));
         }
 
-        /// <summary>The key ring the service answers, or null when it knows none (404).</summary>
+        /// <summary>The key ring the service answers, or null when it knows none (an empty key).</summary>
         private async Task<PgpPublicKeyRing> LookupAsync(Func<ReddcryptClient, Task<string>> lookup)
         {
-            try
-            {
-                var key = await lookup(_client);
-                return string.IsNullOrEmpty(key) ? null : PgpUtils.LoadPublicKeyFromString(key);
-            }
-            catch (WebServiceException ex) when (ex.StatusCode == 404)
-            {
-                return null;
-            }
+            var key = await lookup(_client);
+            return string.IsNullOrEmpty(key) ? null : PgpUtils.LoadPublicKeyFromString(key);
         }
 
         private async Task ServeAsync(HttpListenerContext context)

@@ -201,9 +201,9 @@ namespace FennedorServer
                     account.Keys = WithKeyInfo(new Keys { PgpSecretKey = u.PgpSecretKey, PgpPublicKey = u.PgpPublicKey, PasswordKey = u.PasswordKey });
                     return null;
                 case GetPublicKeyByIdRequest k:
-                    return new GetPublicKeyResponse { Key = _accounts.Values.FirstOrDefault(x => x.Keys.KeyIds.Contains(k.KeyId ?? "", StringComparer.OrdinalIgnoreCase))?.Keys.PgpPublicKey ?? throw NotFound("KeyNotFound", $"No public key with id {k.KeyId}") };
+                    return new GetPublicKeyResponse { Key = _accounts.Values.FirstOrDefault(x => x.Keys.KeyIds.Contains(k.KeyId ?? "", StringComparer.OrdinalIgnoreCase))?.Keys.PgpPublicKey ?? "" };
                 case GetPublicKeyByAddressRequest k:
-                    return new GetPublicKeyResponse { Key = (_accounts.TryGetValue(k.Address ?? "", out var owner) ? owner : throw NotFound("KeyNotFound", $"No public key for {k.Address}")).Keys.PgpPublicKey };
+                    return new GetPublicKeyResponse { Key = _accounts.TryGetValue(k.Address ?? "", out var owner) ? owner.Keys.PgpPublicKey : "" };
                 case SendMailRequest s: return SendMail(account, s, file);
                 case GetInboxRequest p: return PagingHelper<MailboxItem>.GetPagingResponse(_inbox.Where(m => Is(m.Owner, account.Address)).ToList(), p);
                 case GetOutboxRequest p: return PagingHelper<MailboxItem>.GetPagingResponse(_outbox.Where(m => Is(m.Owner, account.Address)).ToList(), p);

@@ -77,12 +77,18 @@ namespace Fennedor.Common
         public static void EncryptWithNewPassword(Keys userKey, string oldPassword, string newPassword)
         {
             var oldSecretKey = PgpUtils.LoadSecretKeyFromString(userKey.PgpSecretKey);
-            var newSecretKey = PgpSecretKeyRing.CopyWithNewPassword(
-                oldSecretKey,
-                oldPassword.ToArray(),
-                newPassword.ToArray(),
-                SymmetricKeyAlgorithmTag.Aes256,
-                new SecureRandom());
+            // Passwords are read as UTF-8, as FennedorAccount reads them; the ring has no such copy,
+            // so each key is copied and put back in place.
+            var newSecretKey = oldSecretKey;
+            foreach (PgpSecretKey secretKey in oldSecretKey.GetSecretKeys())
+            {
+                newSecretKey = PgpSecretKeyRing.InsertSecretKey(newSecretKey, PgpSecretKey.CopyWithNewPasswordUtf8(
+                    secretKey,
+                    oldPassword.ToArray(),
+                    newPassword.ToArray(),
+                    SymmetricKeyAlgorithmTag.Aes256,
+                    new SecureRandom()));
+            }
             userKey.PgpSecretKey = PgpUtils.SaveSecretKeyToString(newSecretKey);
         }
     }

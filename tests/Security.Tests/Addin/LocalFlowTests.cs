@@ -76,9 +76,16 @@ namespace Security.Tests.Addin
                 mail.Save();
 
                 var encrypted = false;
+                EncryptForm wizard = null;
+                System.EventHandler idle = (s, e) => wizard = wizard ?? Application.OpenForms.OfType<EncryptForm>().FirstOrDefault();
+                Application.Idle += idle;
                 AddinHarness.Answer(() => encrypted = EncryptForm.EncryptMailItem(aliceAccount, mail),
                     "wizardNextButton", "edtPassword=shared secret", "wizardNextButton", "wizardFinishButton");
+                Application.Idle -= idle;
                 Assert.True(encrypted);
+                var lookups = (System.ComponentModel.BindingList<ReddcryptRecipient>)typeof(EncryptForm).GetField("recipients", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(wizard);
+                Assert.Equal(KeyLookupStatus.Success, lookups.Single(r => r.Address == "bob@example.org").KeyLookupStatus);
+                Assert.Equal(KeyLookupStatus.NoKeyFound, lookups.Single(r => r.Address == "dave@example.org").KeyLookupStatus);
                 Assert.True(mail.IsSecureMail());
                 Assert.EndsWith("@" + DesktopFixture.Domain, mail.Recipients[1].Address);
 

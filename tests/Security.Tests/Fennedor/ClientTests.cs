@@ -5,9 +5,6 @@ using System.Linq;
 using System.Text;
 using Fennedor.Client;
 using Fennedor.Common;
-using Org.BouncyCastle.Bcpg;
-using Org.BouncyCastle.Bcpg.OpenPgp;
-using Org.BouncyCastle.Security;
 using ServiceStack;
 using Solterix.Pgp;
 using Xunit;
@@ -37,7 +34,7 @@ namespace Security.Tests.Fennedor
             var keys = client.GetKeys();
             Assert.Equal("carol@example.org", keys.UserId);
             Assert.Equal(2, keys.KeyIds.Count);
-            Assert.NotNull(PgpUtils.GetSigningKey(PgpUtils.LoadSecretKeyFromString(keys.PgpSecretKey)).ExtractPrivateKey(ServiceFixture.Password.ToCharArray()));
+            Assert.NotNull(PgpUtils.GetSigningKey(PgpUtils.LoadSecretKeyFromString(keys.PgpSecretKey)).ExtractPrivateKeyUtf8(ServiceFixture.Password.ToCharArray()));
         }
 
         [Fact]
@@ -93,9 +90,9 @@ namespace Security.Tests.Fennedor
         {
             var client = _service.NewAccount("hank");
             var keys = client.GetKeys();
-            var secret = PgpUtils.LoadSecretKeyFromString(keys.PgpSecretKey);
-            keys.PgpSecretKey = PgpUtils.SaveSecretKeyToString(PgpSecretKeyRing.CopyWithNewPassword(secret,
-                ServiceFixture.Password.ToCharArray(), "other".ToCharArray(), SymmetricKeyAlgorithmTag.Aes256, new SecureRandom()));
+            var other = Security.Tests.Pgp.TestKeys.Generate("hank@example.org", "other");
+            keys.PgpSecretKey = PgpUtils.SaveSecretKeyToString(other.Secret);
+            keys.PgpPublicKey = PgpUtils.SavePublicKeyToString(other.Public);
 
             client.UpdateUserKey(keys);
 
@@ -198,9 +195,9 @@ namespace Security.Tests.Fennedor
             Assert.Equal("Invalid UserName or Password", wrong.LastErrorMessage);
             Assert.True(loggedOut);
 
-            var unknown = Assert.Throws<WebServiceException>(() => _service.Bob.LookupPublicKeyByKeyId("0123456789ABCDEF"));
+            var unknown = Assert.Throws<WebServiceException>(() => _service.Bob.GetMail("unknown"));
             Assert.Equal(404, unknown.StatusCode);
-            Assert.Equal("KeyNotFound", unknown.ErrorCode);
+            Assert.Equal("MailNotFound", unknown.ErrorCode);
             Assert.Equal(FennedorConnectionStatus.Authenticated, _service.Bob.ConnectionStatus);
             Assert.Equal(unknown.Message, _service.Bob.LastErrorMessage);
 

@@ -10,7 +10,7 @@ namespace Security.Tests.Fennedor
     /// <summary>The service stand-in on a free loopback port, and accounts made through the client's registration calls.</summary>
     public sealed class ServiceFixture : IDisposable
     {
-        public const string Password = "correct horse battery";
+        public const string Password = "correct horse bättery";
         public const string Product = "TEST_PRODUCT";
         public readonly string Url;
         public readonly FennedorService Service;

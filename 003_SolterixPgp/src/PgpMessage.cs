@@ -211,7 +211,7 @@ namespace Solterix.Pgp
 
         public List<PgpSignatureVerifier> Verify(PgpPublicKey publicKey, Stream outputStream)
         {
-            var publicKeys = new List<PgpPublicKey>() { publicKey };
+            var publicKeys = publicKey == null ? new List<PgpPublicKey>() : new List<PgpPublicKey>() { publicKey };
             return Verify(publicKeys, outputStream);
         }
 

@@ -70,6 +70,19 @@ namespace Security.Tests.Fennedor
         }
 
         [Fact]
+        public async Task Reader_without_the_senders_key_gets_the_plaintext_unverified()
+        {
+            var sender = NewAccount("sender@example.org", "sender-pass");
+            var recipient = NewAccount("reader@example.org", "reader-pass");
+            var reader = new KeyProvider { Account = recipient.Account };
+
+            var result = await RoundTrip(sender.Account, new List<IFennedorRecipient> { new Recipient { Address = "reader@example.org", PublicKey = recipient.Public } }, null, reader);
+
+            Assert.Equal(Plain, result.Text);
+            Assert.False(result.Verifier.SignatureValid);
+        }
+
+        [Fact]
         public async Task Recipient_without_a_key_decodes_by_password()
         {
             var sender = NewAccount("sender@example.org", "sender-pass");

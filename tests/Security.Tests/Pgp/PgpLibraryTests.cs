@@ -78,18 +78,6 @@ namespace Security.Tests.Pgp
         }
 
         [Fact]
-        public void Signed_message_without_the_signers_key_gives_its_plaintext_unverified()
-        {
-            var message = new PgpMessage();
-            message.Load(new MemoryStream(Encode()));
-            message.Decrypt(PgpUtils.GetEncryptionKey(Bob.Secret).ExtractPrivateKey("bob-pass".ToCharArray()));
-
-            var output = new MemoryStream();
-            Assert.False(message.Verify(new System.Collections.Generic.List<PgpPublicKey>(), output).Single().SignatureValid);
-            Assert.Equal(Plain, output.ToArray());
-        }
-
-        [Fact]
         public void Tampered_message_is_not_accepted()
         {
             var data = Encode(sign: false);

@@ -12,10 +12,8 @@ namespace Solterix.Pgp
             {                
                 using (CryptoStream cs = new CryptoStream(encodedStream, new ToBase64Transform(), CryptoStreamMode.Write))
                 {
-                    // The transform stream is not flushed before reading, so the final partial
-                    // block of up to two input bytes may not be in encodedStream yet; the returned
-                    // text can lack its tail.
                     stream.CopyTo(cs);
+                    cs.FlushFinalBlock();
 
                     encodedStream.Position = 0;
                     return new StreamReader(encodedStream).ReadToEnd();

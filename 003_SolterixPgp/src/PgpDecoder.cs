@@ -147,8 +147,8 @@ namespace Solterix.Pgp
                     // check covers the whole decrypted stream.
                     DecodeDataStream(clear);
 
-                    // Data without integrity protection is accepted without any check.
-                    if (pbeEncryptedData.IsIntegrityProtected() && !pbeEncryptedData.Verify())
+                    // Data without integrity protection is refused.
+                    if (!pbeEncryptedData.IsIntegrityProtected() || !pbeEncryptedData.Verify())
                     {
                         throw new Exception("Message integrity check failed.");
                     }
@@ -184,7 +184,7 @@ namespace Solterix.Pgp
                 {
                     DecodeDataStream(clear);
 
-                    if (pgpPublicKeyEncryptedData.IsIntegrityProtected() && !pgpPublicKeyEncryptedData.Verify())
+                    if (!pgpPublicKeyEncryptedData.IsIntegrityProtected() || !pgpPublicKeyEncryptedData.Verify())
                     {
                         throw new Exception("Message integrity check failed.");
                     }

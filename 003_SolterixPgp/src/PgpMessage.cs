@@ -135,10 +135,9 @@ namespace Solterix.Pgp
             IntegrityProtected = encryptedData.IsIntegrityProtected();
             _decryptedData = encryptedData;
 
-            using (var dataStream = encryptedData.GetDataStream(privateKey))
-            {
-                DecodeDataStream(dataStream);
-            }
+            // Left open: Verify reads the literal data from it later.
+            var dataStream = encryptedData.GetDataStream(privateKey);
+            DecodeDataStream(dataStream);
         }
 
         public void Decrypt(string passphrase)
@@ -161,10 +160,9 @@ namespace Solterix.Pgp
             IntegrityProtected = encryptedData.IsIntegrityProtected();
             _decryptedData = encryptedData;
 
-            using (var dataStream = encryptedData.GetDataStreamUtf8(passphrase.ToCharArray()))
-            {
-                DecodeDataStream(dataStream);
-            }
+            // Left open: Verify reads the literal data from it later.
+            var dataStream = encryptedData.GetDataStreamUtf8(passphrase.ToCharArray());
+            DecodeDataStream(dataStream);
         }
 
 
@@ -174,10 +172,9 @@ namespace Solterix.Pgp
             Compressed = true;
             CompressionAlgorithm = compressedData.Algorithm;
 
-            using (var dataStream = compressedData.GetDataStream())
-            {
-                DecodeDataStream(dataStream);
-            }
+            // Left open: Verify reads the literal data from it later.
+            var dataStream = compressedData.GetDataStream();
+            DecodeDataStream(dataStream);
         }
 
 
@@ -255,14 +252,14 @@ namespace Solterix.Pgp
             // Get the signature list
             var signatureList = pgpObject as PgpSignatureList;
 
-            // Verify the signatures
+            // Verify the signatures; they follow the literal data in the reverse order of their one-pass signatures
             for (int i = 0; i < signatureList.Count; i++)
             {
-                SignatureVerifiers[i].Verify(signatureList[i]);
+                SignatureVerifiers[SignatureVerifiers.Count - 1 - i].Verify(signatureList[i]);
             }
 
             // Check the modification detection code of the encrypted data
-            if (_decryptedData != null && _decryptedData.IsIntegrityProtected() && !_decryptedData.Verify())
+            if (_decryptedData != null && (!_decryptedData.IsIntegrityProtected() || !_decryptedData.Verify()))
             {
                 throw new System.Exception("Message failed integrity check.");
             }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Org.BouncyCastle.Bcpg;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Solterix.Pgp;
 using Xunit;
@@ -12,11 +13,12 @@ namespace Security.Tests.Pgp
     {
         static readonly (PgpSecretKeyRing Secret, PgpPublicKeyRing Public) Alice = TestKeys.Generate("alice@example.org", "alice-pass");
         static readonly (PgpSecretKeyRing Secret, PgpPublicKeyRing Public) Bob = TestKeys.Generate("bob@example.org", "bob-pass");
-        static readonly byte[] Plain = Encoding.UTF8.GetBytes("Attack at dawn. " + new string('x', 5000));
+        // Long enough that the decrypted and decompressed streams are still read after Decrypt returns.
+        static readonly byte[] Plain = Encoding.UTF8.GetBytes("Attack at dawn. " + new string('x', 5000) + Convert.ToBase64String(Enumerable.Range(0, 100000).Select(i => (byte)(i * 7919 % 251)).ToArray()));
 
-        static byte[] Encode(bool armor = false, string password = null, bool sign = true)
+        static byte[] Encode(bool armor = false, string password = null, bool sign = true, bool integrity = true)
         {
-            var encoder = new PgpEncoder { EnableCompression = true, EnableSigning = sign, EnableIntegrityCheck = true, AmoredOutput = armor, EncryptionPassword = password };
+            var encoder = new PgpEncoder { EnableCompression = true, EnableSigning = sign, EnableIntegrityCheck = integrity, AmoredOutput = armor, EncryptionPassword = password };
             encoder.EncryptionKeys.Add(PgpUtils.GetEncryptionKey(Bob.Public));
             if (sign)
             {
@@ -78,13 +80,48 @@ namespace Security.Tests.Pgp
         }
 
         [Fact]
-        public void Tampered_message_is_not_accepted()
+        public void Message_signed_by_two_signers_verifies_both()
+        {
+            var signers = new[] { (Alice, "alice-pass"), (Bob, "bob-pass") }.Select(s =>
+            {
+                var key = PgpUtils.GetSigningKey(s.Item1.Secret);
+                var generator = new PgpSignatureGenerator(key.PublicKey.Algorithm, HashAlgorithmTag.Sha256);
+                generator.InitSign(PgpSignature.BinaryDocument, key.ExtractPrivateKeyUtf8(s.Item2.ToCharArray()));
+                return generator;
+            }).ToList();
+            var data = new MemoryStream();
+            signers[0].GenerateOnePassVersion(true).Encode(data);
+            signers[1].GenerateOnePassVersion(false).Encode(data);
+            using (var literal = new PgpLiteralDataGenerator().Open(data, PgpLiteralData.Binary, "", Plain.Length, DateTime.UtcNow))
+            {
+                literal.Write(Plain, 0, Plain.Length);
+            }
+            signers.ForEach(s => s.Update(Plain));
+            signers[1].Generate().Encode(data);
+            signers[0].Generate().Encode(data);
+
+            var message = new PgpMessage();
+            message.Load(new MemoryStream(data.ToArray()));
+            var keys = new[] { Alice, Bob }.Select(k => PgpUtils.GetSigningKey(k.Secret).PublicKey).ToList();
+            var verifiers = message.Verify(keys, new MemoryStream());
+            Assert.Equal(2, verifiers.Count(v => v.SignatureValid));
+        }
+
+        [Fact]
+        public void Tampered_or_unprotected_message_is_not_accepted()
         {
             var data = Encode(sign: false);
             data[data.Length - 30] ^= 0xFF;
             var provider = new InMemoryKeyProvider();
             provider.AddSecretKeyRing(Bob.Secret, "bob-pass");
             Assert.ThrowsAny<Exception>(() => new PgpDecoder(provider).Decode(new MemoryStream(data), new MemoryStream()));
+
+            var unprotected = Encode(integrity: false);
+            Assert.ThrowsAny<Exception>(() => new PgpDecoder(provider).Decode(new MemoryStream(unprotected), new MemoryStream()));
+            var message = new PgpMessage();
+            message.Load(new MemoryStream(unprotected));
+            message.Decrypt(PgpUtils.GetEncryptionKey(Bob.Secret).ExtractPrivateKey("bob-pass".ToCharArray()));
+            Assert.ThrowsAny<Exception>(() => message.Verify(PgpUtils.GetSigningKey(Alice.Secret).PublicKey, new MemoryStream()));
         }
 
         [Fact]
@@ -166,6 +203,7 @@ namespace Security.Tests.Pgp
             var output = new MemoryStream();
             new PgpDecoder(provider).Decode(new MemoryStream(Base64.ToByteArray(encrypted)), output);
             Assert.Equal("password key", Encoding.UTF8.GetString(output.ToArray()));
+            Assert.Equal(Convert.ToBase64String(Plain), Base64.FromStream(new MemoryStream(Plain)));
         }
     }
 }

@@ -252,7 +252,8 @@ namespace Solterix.Pgp
             // Get the signature list
             var signatureList = pgpObject as PgpSignatureList;
 
-            // Verify the signatures; they follow the literal data in the reverse order of their one-pass signatures
+            // Verify the signatures
+            // (they follow the literal data in the reverse order of their one-pass signatures)
             for (int i = 0; i < signatureList.Count; i++)
             {
                 SignatureVerifiers[SignatureVerifiers.Count - 1 - i].Verify(signatureList[i]);

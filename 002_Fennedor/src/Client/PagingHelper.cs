@@ -52,7 +52,7 @@ namespace Fennedor.Client
             }
             else if (request.Index != null)
             {
-                Page = GetPage((int)request.Index, (int)request.RowsPerPage, list);
+                Page = GetPage((int)request.Index + 1, (int)request.RowsPerPage, list);
             }
             else
             {

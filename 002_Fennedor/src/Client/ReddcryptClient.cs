@@ -468,6 +468,7 @@ namespace Fennedor.Client {
                     var response = SendAuthentication(username, passwordHash, authCode, isTrustedDevice);
                     // Password and PasswordHash are stored only after the server accepted them, so
                     // ReAuthenticate replays credentials that last succeeded.
+                    this.Username = username;
                     this.Password = password;
                     this.PasswordHash = passwordHash;
                     return response;
@@ -535,6 +536,7 @@ namespace Fennedor.Client {
                 try
                 {
                     var response = await SendAuthenticationAsync(username, passwordHash, authCode, isTrustedDevice);
+                    this.Username = username;
                     this.Password = password;
                     this.PasswordHash = passwordHash;
                     return response;
@@ -679,14 +681,14 @@ namespace Fennedor.Client {
                     log.Debug($" - User [{clientId}] is member of organization: {responseSessionStatus.OrganizationId}.");
 
                     GetCurrentMasterPublicKeyResponse response = null;
-                    // Any failure fetching the master key is treated as the organisation having no
+                    // An error answered by the service is treated as the organisation having no
                     // master key. GetCurrentMasterPublicKey still runs HandleExeption, so
                     // ConnectionStatus and LastErrorMessage may change here.
                     try
                     {
                         response = GetCurrentMasterPublicKey(responseSessionStatus.OrganizationId);
                     }
-                    catch
+                    catch (WebServiceException)
                     {
                     }
 
@@ -759,7 +761,7 @@ namespace Fennedor.Client {
                     {
                         response = await GetCurrentMasterPublicKeyAsync(responseSessionStatus.OrganizationId);
                     }
-                    catch
+                    catch (WebServiceException)
                     {
                     }
 
@@ -1048,11 +1050,11 @@ namespace Fennedor.Client {
             }
         }
 
-        public Task DeleteDataAsync(string id)
+        public async Task DeleteDataAsync(string id)
         {
             try
             {
-                return this.SendAsync(new DeleteMailRequest { Id = id });
+                await this.SendAsync(new DeleteMailRequest { Id = id });
             }
             catch (Exception ex)
             {

@@ -24,7 +24,7 @@ namespace Fennedor.Common
         public async Task<PgpSignatureVerifier> DecodeAsync(string encryptedFilename, string outputFilename)
         {
             using (var encryptedStream = File.OpenRead(encryptedFilename))
-            using (var outputStream = File.OpenWrite(outputFilename))
+            using (var outputStream = File.Create(outputFilename))
             {
                 return await DecodeAsync(encryptedStream, outputStream);
             }

@@ -8,8 +8,8 @@ using System.Threading.Tasks;
 namespace Fennedor.Common
 {
     /// <summary>
-    /// Produces compressed, signed, integrity-protected binary output; keys accumulate in the
-    /// shared encoder, so reuse of an instance adds to the earlier recipients.
+    /// Produces compressed, signed, integrity-protected binary output; each call sets its own
+    /// keys and password, so an instance may be reused for other recipients.
     /// </summary>
     public class FennedorEncoder
     {
@@ -29,7 +29,7 @@ namespace Fennedor.Common
         public async Task EncodeAsync(string inputFilename, string outputFilename, IFennedorSender sender, List<IFennedorRecipient> recipients, string password = null)
         {
             using (var inputStream = File.OpenRead(inputFilename))
-            using (var outputStream = File.OpenWrite(outputFilename))
+            using (var outputStream = File.Create(outputFilename))
             {
                 await EncodeAsync(inputStream, outputStream, sender, recipients, password);
             }
@@ -39,6 +39,8 @@ namespace Fennedor.Common
         {
             await Task.Run(() =>
             {
+                _encoder.EncryptionKeys.Clear();
+                _encoder.EncryptionPassword = null;
                 // The sender signs and is also added as a recipient, so the sender can decrypt
                 // their own output.
                 SetSignerInformation(sender.GetSecretKey(), sender.GetSecretKeyPassword());

@@ -38,6 +38,7 @@ namespace Fennedor.Common
                     // current secret, the password the new one.
                     EncryptWithNewPassword(userKey, newPassword, oldPassword);
                     userKey.PasswordKey = null;
+                    newKeysAddedToUser = true;
                 }
             }
             else

@@ -2,9 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Fennedor.Client;
 using Fennedor.Common;
+using Org.BouncyCastle.Bcpg;
+using Org.BouncyCastle.Bcpg.OpenPgp;
+using Org.BouncyCastle.Security;
 using ServiceStack;
 using Solterix.Pgp;
 using Xunit;
@@ -75,7 +82,10 @@ namespace Security.Tests.Fennedor
         [Fact]
         public void Dropped_session_is_restored_with_the_last_credentials()
         {
-            var client = _service.NewAccount("gina");
+            _service.NewAccount("gina", signIn: false);
+            var client = new ReddcryptClient(_service.Url);
+            client.Authenticate("gina@example.org", ServiceFixture.Password);
+            Assert.Equal("gina@example.org", client.Username);
             var secret = client.GetSessionStatus().SessionSecret;
 
             _service.Service.DropSessions("gina@example.org");
@@ -120,6 +130,44 @@ namespace Security.Tests.Fennedor
                 var passwordKey = FennedorKeyManagement.GetPasswordKey(address, ServiceFixture.Password);
                 Assert.NotNull(PgpUtils.GetSigningKey(PgpUtils.LoadSecretKeyFromString(stored.PgpSecretKey)).ExtractPrivateKey(passwordKey.ToCharArray()));
             }
+
+            var previous = JsonHttpClient.GlobalHttpMessageHandlerFactory;
+            JsonHttpClient.GlobalHttpMessageHandlerFactory = () => new MasterKeyUnreachable();
+            var unreachable = new ReddcryptClient(_service.Url) { RetryCount = 0 };
+            try { unreachable.Authenticate("frank@example.org", ServiceFixture.Password); }
+            finally { JsonHttpClient.GlobalHttpMessageHandlerFactory = previous; }
+            Assert.Throws<HttpRequestException>(() => unreachable.GetKeys());
+            Assert.Equal(FennedorConnectionStatus.ConnectionError, unreachable.ConnectionStatus);
+            Assert.Equal(master.Fingerprint, member.JsonServiceClient.Send(new GetKeysRequest()).Keys.PasswordKey.MasterKeyFingerprint);
+        }
+
+        /// <summary>The network fails for the organization's master key, and only for it.</summary>
+        private class MasterKeyUnreachable : DelegatingHandler
+        {
+            public MasterKeyUnreachable() : base(new HttpClientHandler { CookieContainer = new CookieContainer() }) { }
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+                request.RequestUri.AbsolutePath.EndsWith("/master-current-public") ? throw new HttpRequestException("Network is unreachable") : base.SendAsync(request, cancellationToken);
+        }
+
+        [Fact]
+        public void Keys_of_a_user_outside_any_organization_go_back_to_the_password()
+        {
+            var client = _service.NewAccount("ivan");
+            var keys = client.GetKeys();
+            var passwordKey = FennedorKeyManagement.GetPasswordKey("ivan@example.org", ServiceFixture.Password);
+            var ring = PgpUtils.LoadSecretKeyFromString(keys.PgpSecretKey);
+            foreach (PgpSecretKey key in ring.GetSecretKeys())
+                ring = PgpSecretKeyRing.InsertSecretKey(ring, PgpSecretKey.CopyWithNewPasswordUtf8(key, ServiceFixture.Password.ToCharArray(), passwordKey.ToCharArray(), SymmetricKeyAlgorithmTag.Aes256, new SecureRandom()));
+            keys.PgpSecretKey = PgpUtils.SaveSecretKeyToString(ring);
+            keys.PasswordKey = new PasswordKey { EncryptedPasswordKey = "of a former organization", MasterKeyFingerprint = "former" };
+            client.UpdateUserKey(keys);
+
+            client.GetKeys();
+
+            var stored = client.JsonServiceClient.Send(new GetKeysRequest()).Keys;
+            Assert.Null(stored.PasswordKey);
+            Assert.NotNull(PgpUtils.GetSigningKey(PgpUtils.LoadSecretKeyFromString(stored.PgpSecretKey)).ExtractPrivateKeyUtf8(ServiceFixture.Password.ToCharArray()));
         }
 
         [Fact]
@@ -141,6 +189,9 @@ namespace Security.Tests.Fennedor
             var page = _service.Bob.JsonServiceClient.Send(new GetInboxRequest { Page = 1, RowsPerPage = 1, SortBy = "Subject", Descending = true, Filter = "s" });
 
             Assert.Equal("second", Assert.Single(page.Rows).Subject);
+            var byIndex = _service.Bob.JsonServiceClient.Send(new GetInboxRequest { Index = 1, RowsPerPage = 1, SortBy = "Subject", Descending = true, Filter = "s" });
+            var second = _service.Bob.JsonServiceClient.Send(new GetInboxRequest { Page = 2, RowsPerPage = 1, SortBy = "Subject", Descending = true, Filter = "s" });
+            Assert.Equal(Assert.Single(second.Rows).Id, Assert.Single(byIndex.Rows).Id);
             Assert.True(page.TotalRows >= 2);
             Assert.Contains(_service.Bob.GetInbox(), m => m.Id == id && m.Sender == _service.Alice.Username && m.Size == body.Length);
             Assert.Contains(_service.Alice.GetOutbox(), m => m.Id == id && m.Recipients.Contains(_service.Bob.Username));

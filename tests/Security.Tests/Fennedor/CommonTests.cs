@@ -97,6 +97,28 @@ namespace Security.Tests.Fennedor
         }
 
         [Fact]
+        public async Task Reused_encoder_writes_only_the_new_message_over_existing_files()
+        {
+            var sender = NewAccount("sender@example.org", "sender-pass");
+            var recipient = NewAccount("reader@example.org", "reader-pass");
+            var encoder = new FennedorEncoder();
+            var (input, container, output) = (Path.GetTempFileName(), Path.GetTempFileName(), Path.GetTempFileName());
+            File.WriteAllBytes(input, Plain);
+            await encoder.EncodeAsync(input, output, sender.Account, new List<IFennedorRecipient> { new Recipient { PublicKey = recipient.Public } }, "first password");
+            File.WriteAllText(input, "second message");
+            File.WriteAllBytes(container, Plain);
+
+            await encoder.EncodeAsync(input, container, sender.Account, new List<IFennedorRecipient>());
+
+            var reader = new KeyProvider { Account = recipient.Account, Passphrase = "first password" };
+            await Assert.ThrowsAnyAsync<System.Exception>(() => new FennedorDecoder(reader).DecodeAsync(container, output));
+            await new FennedorDecoder(new KeyProvider { Account = sender.Account }).DecodeAsync(container, output);
+            Assert.Equal("second message", File.ReadAllText(output));
+            Assert.True(new FileInfo(container).Length < Plain.Length / 2);
+            new[] { input, container, output }.ToList().ForEach(File.Delete);
+        }
+
+        [Fact]
         public void Envelope_is_saved_and_loaded()
         {
             var file = Path.GetTempFileName();

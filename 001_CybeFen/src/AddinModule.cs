@@ -669,7 +669,7 @@ namespace CybeFen
                     await Task.Delay(100);
                     _log.Debug("Re-open the mail from drafts ...");
 
-                    // The lookup runs once. Only Display and Send are retried, up to 10 failures.
+                    // The lookup is repeated with Display and Send until the draft is found, up to 10 failures.
                     var draftMailItem = GetMailItemInDraftFolder(fennedorId);
                     retryCount = 10;
                     
@@ -677,6 +677,7 @@ namespace CybeFen
                     {
                         try
                         {
+                            draftMailItem = draftMailItem ?? GetMailItemInDraftFolder(fennedorId);
                             _log.Debug("Open mail item in new inspector");
                             // Display opens the draft in an inspector, where InspectorActivate
                             // attaches it to the events manager. That way the ItemSend raised by
@@ -695,6 +696,8 @@ namespace CybeFen
                             await Task.Delay(100);
                         }
                     }
+                    if (retryCount == 0)
+                        MessageBoxForm.ShowError("The mail was not sent. It is kept in the Drafts folder.", Win32Window.ActiveWindow());
                 }
                 catch (Exception ex)
                 {

@@ -171,10 +171,9 @@ namespace CybeFen
             // For example, name "Lock" gives the resource "CybeFen.Images.Lock.png".
             var path = typeof(App).Namespace + ".Images." + name + ".png";
 
-            using (var imgstrm = asm.GetManifestResourceStream(path))
-            {
-                return Image.FromStream(imgstrm);
-            }
+            // The stream stays open: the image reads from it for as long as it lives.
+            var imgstrm = asm.GetManifestResourceStream(path);
+            return Image.FromStream(imgstrm);
         }
 
         public void Shutdown()

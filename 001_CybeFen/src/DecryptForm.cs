@@ -96,7 +96,7 @@ namespace CybeFen
                 {
                     App.Instance.waitForSelectionChange = false;
 
-                    log.Error("Error while delete transport message: " + ex.Message, ex);
+                    log.Error(ex, "Error while delete transport message: {Message}", ex.Message);
                 }
                 finally
                 {
@@ -113,7 +113,7 @@ namespace CybeFen
             }
             catch (System.Exception ex)
             {
-                log.Error("Error while decrypting: " + ex.Message, ex);
+                log.Error(ex, "Error while decrypting: {Message}", ex.Message);
                 // Marshalled through the form so the error box is shown on the UI thread.
                 decryptForm.Invoke(new System.Action(() => MessageBoxForm.ShowError("Error while decrypting: " + ex.Message, new ActiveWin32Window())));
                 return null;
@@ -187,7 +187,15 @@ namespace CybeFen
             {
                 // GetTempFileName creates an empty file that the attachment then overwrites.
                 var secureFilename = Path.GetTempFileName();
-                mailItem.SaveAttachmentToFile(secureFilename);
+                try
+                {
+                    mailItem.SaveAttachmentToFile(secureFilename);
+                }
+                catch
+                {
+                    File.Delete(secureFilename);
+                    throw;
+                }
                 return secureFilename;
             });
         }
@@ -215,29 +223,37 @@ namespace CybeFen
         private static MailItem ConvertToOutlookMailItem(string decryptedFilename)
         {
             log.Debug("Convert decrypted message to outlook mail item ...");
-            // Appends .msg to the name of the empty temp file, which is left in place;
+            // Appends .msg to the name of the empty temp file, which is deleted with it afterwards;
             // OpenSharedItem needs the extension to load the converted message.
             var newFile = Path.GetTempFileName() + ".msg";
 
-            log.Debug("Convert decrypted eml '" + decryptedFilename + "' to outlook mail item ...");
-            MessageConverter.ConvertInternetMessageToMapiMessage(decryptedFilename, newFile);
+            try
+            {
+                log.Debug("Convert decrypted eml '" + decryptedFilename + "' to outlook mail item ...");
+                MessageConverter.ConvertInternetMessageToMapiMessage(decryptedFilename, newFile);
 
-            log.Debug("Load outlook mail item from file: " + newFile + " ...");
+                log.Debug("Load outlook mail item from file: " + newFile + " ...");
 
-            if (AddinModule.CurrentInstance == null)
-                throw new System.Exception("CurrentInstance is null!");
-            if (AddinModule.CurrentInstance.OutlookApp == null)
-                throw new System.Exception("CurrentInstance is null!");
-            // The add-in's Outlook session is required to open the file; both missing-instance
-            // cases throw the same message.
-            var item = AddinModule.CurrentInstance.OutlookApp.Session.OpenSharedItem(newFile);
-            if (item == null)
-                throw new System.Exception("Item is null!");
-            var message = item as MailItem;
-            if (message == null)
-                throw new System.Exception("Unable to convert Internet E-Mail to Outlook mail item.");
+                if (AddinModule.CurrentInstance == null)
+                    throw new System.Exception("CurrentInstance is null!");
+                if (AddinModule.CurrentInstance.OutlookApp == null)
+                    throw new System.Exception("CurrentInstance is null!");
+                // The add-in's Outlook session is required to open the file; both missing-instance
+                // cases throw the same message.
+                var item = AddinModule.CurrentInstance.OutlookApp.Session.OpenSharedItem(newFile);
+                if (item == null)
+                    throw new System.Exception("Item is null!");
+                var message = item as MailItem;
+                if (message == null)
+                    throw new System.Exception("Unable to convert Internet E-Mail to Outlook mail item.");
 
-            return message;
+                return message;
+            }
+            finally
+            {
+                File.Delete(Path.ChangeExtension(newFile, null));
+                TempFileManager.LazyDeleteTempFile(newFile);
+            }
         }
     }
 }

@@ -223,7 +223,7 @@ namespace CybeFen
         {
             // Enter jumps straight to the summary page, but still through SelectedPageChanging, so
             // the summary text gets rebuilt.
-            if (e.KeyCode == System.Windows.Forms.Keys.Return)
+            if (e.KeyCode == System.Windows.Forms.Keys.Return && this.encryptionPasswordPage.AllowNext)
             {
                 this.wizardControl.SelectedPage = this.summaryPage;
             }
@@ -462,6 +462,7 @@ namespace CybeFen
             File.Delete(dstFilename);
             File.Move(srcFilename, dstFilename);
             _mailItem.AddAttachment(dstFilename, attachmentFilename);
+            File.Delete(dstFilename);
         }
 
         private string CreateSignatureFile(string containerFile, string envelopeFile)

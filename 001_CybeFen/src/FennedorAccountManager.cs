@@ -120,11 +120,10 @@ namespace CybeFen
 
 		public FennedorAccount SaveAccount(string username, string password, PgpSecretKeyRing secretKey, bool usePasswordKey)
 		{
-			// Runs before the lock is taken, but it takes the same lock itself.
-			var item = GetAccountByUsername(username);
-
 			lock (instanceLock)
 			{
+				// Looked up under the lock, so two callers cannot both add the same account.
+				var item = GetAccountByUsername(username);
 				if (item == null)
 				{
 					item = new FennedorAccount { Username = username, Password = "" };
@@ -155,9 +154,9 @@ namespace CybeFen
 				}
 
 				SaveAccounts();
-			}
 
-			return item;
+				return item;
+			}
 		}
 
 		public void RemoveAccount(string username)

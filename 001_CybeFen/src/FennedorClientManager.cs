@@ -99,6 +99,7 @@ namespace CybeFen
 			// account file is rewritten.
 			client.Authenticated += (sender, ea) => {
 				var account = FennedorAccountManager.Instance.GetAccountByUsername(ea.Username);
+				if (account == null) return;
 				account.Password = ea.Password;
 
 				var keys = client.GetKeys();
@@ -109,9 +110,8 @@ namespace CybeFen
 				var usePasswordKey = keys.PasswordKey != null
 					&& !string.IsNullOrEmpty(keys.PasswordKey.EncryptedPasswordKey);
 
-				account.SetSecretKey(secretKey, usePasswordKey);
-
-				FennedorAccountManager.Instance.SaveAccounts();
+				// Saved under the store's lock, with the key ids of the new ring.
+				FennedorAccountManager.Instance.SaveAccount(ea.Username, ea.Password, secretKey, usePasswordKey);
 			};
 
 			// Dictionary.Add throws on a duplicate username; GetClient checks ContainsKey before

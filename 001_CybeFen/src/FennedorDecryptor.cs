@@ -31,26 +31,33 @@ namespace CybeFen
             // GetTempFileName creates an empty file, which the attachment save writes over.
             var embeddedMessageFilename = IO.Path.GetTempFileName();
 
-            mailItem.SaveAttachmentToFile(embeddedMessageFilename);
-
-            var response = await _clientFactory.GetClient().DecryptMailAsync(embeddedMessageFilename, null, mailItem.Subject, token);
-
-            var decryptedMailItem = ConvertToOutlookMailItem(response.Filename);
-
-            decryptedMailItem.AddFennedorCategory();
-            
-            // Parent may not be a folder, in which case folder is null and MoveMailItem receives
-            // null.
-            var folder = mailItem.Parent as MAPIFolder;
-
             try
             {
-                return MoveMailItem(decryptedMailItem, folder);
+                mailItem.SaveAttachmentToFile(embeddedMessageFilename);
+
+                var response = await _clientFactory.GetClient().DecryptMailAsync(embeddedMessageFilename, null, mailItem.Subject, token);
+
+                var decryptedMailItem = ConvertToOutlookMailItem(response.Filename);
+
+                decryptedMailItem.AddFennedorCategory();
+
+                // Parent may not be a folder, in which case folder is null and MoveMailItem receives
+                // null.
+                var folder = mailItem.Parent as MAPIFolder;
+
+                try
+                {
+                    return MoveMailItem(decryptedMailItem, folder);
+                }
+                finally
+                {
+                    if (folder != null)
+                        Marshal.ReleaseComObject(folder);
+                }
             }
             finally
             {
-                if (folder != null)
-                    Marshal.ReleaseComObject(folder);
+                IO.File.Delete(embeddedMessageFilename);
             }
         }
 
@@ -75,7 +82,7 @@ namespace CybeFen
             {
                 // A failed move into the folder the item is already in is treated as success; any
                 // other failure is rethrown.
-                if (folder.EntryID == targetFolder.EntryID)
+                if (folder != null && targetFolder != null && folder.EntryID == targetFolder.EntryID)
                 {
                     newItem = item;
                     Logger.Log.Debug("Mail item not moved");
@@ -100,26 +107,34 @@ namespace CybeFen
             // creates.
             var msgFile = IO.Path.GetTempFileName() + ".msg";
 
-            Logger.Log.Debug($"Convert decrypted eml '{decryptedFilename}' to outlook mail item ...");
-            MessageConverter.ConvertInternetMessageToMapiMessage(decryptedFilename, msgFile);
-            
-            Logger.Log.Debug($"Load outlook mail item from file: {msgFile} ...");
-            // Needs the add-in to be running inside Outlook; otherwise the conversion fails with
-            // an exception.
-            if (!(ADXAddinModule.CurrentInstance?.HostApplication is Microsoft.Office.Interop.Outlook._Application outlookApp))
-                throw new Exception("OutlookApp is null!");
-            
-            var item = outlookApp.Session.OpenSharedItem(msgFile);
+            try
+            {
+                Logger.Log.Debug($"Convert decrypted eml '{decryptedFilename}' to outlook mail item ...");
+                MessageConverter.ConvertInternetMessageToMapiMessage(decryptedFilename, msgFile);
 
-            if (item == null)
-                throw new Exception("Item is null!");
+                Logger.Log.Debug($"Load outlook mail item from file: {msgFile} ...");
+                // Needs the add-in to be running inside Outlook; otherwise the conversion fails with
+                // an exception.
+                if (!(ADXAddinModule.CurrentInstance?.HostApplication is Microsoft.Office.Interop.Outlook._Application outlookApp))
+                    throw new Exception("OutlookApp is null!");
 
-            // OpenSharedItem may return a non-mail item, which is rejected.
-            if (item is MailItem mailItem)
-                return mailItem;
-            
-            throw new Exception("Unable to convert Internet E-Mail to Outlook mail item.");
+                var item = outlookApp.Session.OpenSharedItem(msgFile);
 
+                if (item == null)
+                    throw new Exception("Item is null!");
+
+                // OpenSharedItem may return a non-mail item, which is rejected.
+                if (item is MailItem mailItem)
+                    return mailItem;
+
+                throw new Exception("Unable to convert Internet E-Mail to Outlook mail item.");
+            }
+            finally
+            {
+                // The empty file without the suffix, and the converted message once Outlook lets go of it.
+                IO.File.Delete(IO.Path.ChangeExtension(msgFile, null));
+                TempFileManager.LazyDeleteTempFile(msgFile);
+            }
         }
     }
 }

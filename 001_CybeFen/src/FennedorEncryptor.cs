@@ -33,11 +33,19 @@ namespace CybeFen
             var msgFilename = IO.Path.GetTempFileName();
             var emlFilename = IO.Path.GetTempFileName();
 
-            SaveMessageAsEmlFile(mailItem, msgFilename, emlFilename);
-            
-            var response = await _clientFactory.GetClient().EncryptMailAsync(emlFilename, token);
+            try
+            {
+                SaveMessageAsEmlFile(mailItem, msgFilename, emlFilename);
 
-            BuildSecureMail(mailItem, response);
+                var response = await _clientFactory.GetClient().EncryptMailAsync(emlFilename, token);
+
+                BuildSecureMail(mailItem, response);
+            }
+            finally
+            {
+                IO.File.Delete(msgFilename);
+                IO.File.Delete(emlFilename);
+            }
         }
 
         /// <summary>
@@ -164,12 +172,12 @@ namespace CybeFen
             mailItem.AddFennedorCategory();
             mailItem.RemoveShouldEncryptFlag();
 
-            // Envelope and signature files are deleted after being attached, since AddAttachment
-            // moved them to the temp folder under fixed names.
-            if(encryptMailResult.EnvelopeFilename != null)
+            // Envelope and signature files are deleted after being attached; AddAttachment deletes
+            // the copies it moved to the temp folder under fixed names, these are the service's paths.
+            if (!string.IsNullOrEmpty(encryptMailResult.EnvelopeFilename))
                 IO.File.Delete(encryptMailResult.EnvelopeFilename);
 
-            if (encryptMailResult.SignatureFilename != null)
+            if (!string.IsNullOrEmpty(encryptMailResult.SignatureFilename))
                 IO.File.Delete(encryptMailResult.SignatureFilename);
         }
 
@@ -186,6 +194,7 @@ namespace CybeFen
             IO.File.Move(srcFilename, filename);
 
             mailItem.AddAttachment(filename, attachmentFilename);
+            IO.File.Delete(filename);
         }
         
     }

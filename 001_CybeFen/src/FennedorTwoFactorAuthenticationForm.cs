@@ -85,6 +85,7 @@ namespace CybeFen
 
 			try
 			{
+				SplashScreenManager.CloseOverlayForm(overlaySplashScreenHandle);
 				return true;
 			}
 

@@ -47,7 +47,7 @@ namespace CybeFen
 
         public static void SetLanguage(CultureInfo cultureInfo)
         {
-            if (SupportedCultures.Any(ci => ci == cultureInfo))
+            if (SupportedCultures.Any(ci => ci.Equals(cultureInfo)))
                 CurrentCultureInfo = cultureInfo;
             else
                 CurrentCultureInfo = CultureInfo.InstalledUICulture;

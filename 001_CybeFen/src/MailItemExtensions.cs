@@ -18,7 +18,15 @@ namespace CybeFen.Utils
         /// </summary>
         public static string GetSendingAddress(this MailItem mailItem)
         {
-            var value = (string)mailItem.PropertyAccessor.GetProperty(PR_SENT_REPRESENTING_EMAIL_ADDRESS);
+            string value = null;
+            try
+            {
+                value = (string)mailItem.PropertyAccessor.GetProperty(PR_SENT_REPRESENTING_EMAIL_ADDRESS);
+            }
+            catch (COMException)
+            {
+                // Not set yet on a new draft: the sending account's address is used.
+            }
             if (!String.IsNullOrEmpty(value))
             {
                 return value;

@@ -14,7 +14,7 @@ namespace CybeFen
             string senderDisplayName
         )
         {
-            var msg = MailMessage.Load(sourceFilename);
+            using var msg = MailMessage.Load(sourceFilename);
             // Dropping X-Unsent keeps the saved EML from being treated as an unsent draft.
             if (msg.Headers.Contains("X-Unsent"))
                 msg.Headers.Remove("X-Unsent");

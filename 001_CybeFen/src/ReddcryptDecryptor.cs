@@ -52,9 +52,12 @@ namespace CybeFen
                         // operation failed because we are already in the correct Outlook mail folder
                         if (decodedMessageMailFolder.EntryID == targetMailFolder.EntryID)
                         {
-                            // When the folders differ despite that error code, the result stays
-                            // null.
                             resultingMailItem = decryptedMailItem;
+                        }
+                        else
+                        {
+                            // The same error code while the folders differ is a real failure.
+                            throw;
                         }
                     }
                     else
@@ -63,8 +66,7 @@ namespace CybeFen
                     }
                 }
 
-                // This is null if Move returned something other than a MailItem, or if it failed
-                // with the tolerated code while the folders differ.
+                // This is null if Move returned something other than a MailItem.
                 return resultingMailItem;
             }
         }

@@ -32,23 +32,28 @@ namespace CybeFen
         {
             var sender = mailItem.GetSender();
 
-            // save Outlook message in .MSG format
             var msgFile = TempFileManager.GetTempFileName("msg");
-            mailItem.SaveAs(msgFile);
-
-            // convert saved message file to Internet message
             var emlFile = TempFileManager.GetTempFileName("eml");
-            MessageConverter.ConvertMapiMessageToInternetMessage(msgFile, emlFile, sender.SmtpAddress, sender.DisplayName);
+            try
+            {
+                // save Outlook message in .MSG format
+                mailItem.SaveAs(msgFile);
 
-            // encrypt message and create transport envelope
-            var result = await _clientFactory.GetClient().EncryptMailAsync(emlFile, token);
+                // convert saved message file to Internet message
+                MessageConverter.ConvertMapiMessageToInternetMessage(msgFile, emlFile, sender.SmtpAddress, sender.DisplayName);
 
-            // replace outlook mail item with our transport envelope
-            BuildReddcryptTransportMail(mailItem, result);
+                // encrypt message and create transport envelope
+                var result = await _clientFactory.GetClient().EncryptMailAsync(emlFile, token);
 
-            // cleanup
-            TempFileManager.LazyDeleteTempFile(emlFile, 5, 250);
-            TempFileManager.LazyDeleteTempFile(msgFile, 5, 1000);
+                // replace outlook mail item with our transport envelope
+                BuildReddcryptTransportMail(mailItem, result);
+            }
+            finally
+            {
+                // cleanup
+                TempFileManager.LazyDeleteTempFile(emlFile, 5, 250);
+                TempFileManager.LazyDeleteTempFile(msgFile, 5, 1000);
+            }
         }
 
         private void BuildReddcryptTransportMail(MailItem mailItem, EncryptMailResult encryptMailResult)
@@ -154,6 +159,7 @@ namespace CybeFen
             File.Delete(tempPath);
             File.Move(srcFilename, tempPath);
             mailItem.AddAttachment(tempPath, attachmentFilename);
+            TempFileManager.LazyDeleteTempFile(tempPath, 5, 250);
         }
     }
 }

@@ -62,18 +62,21 @@ namespace Security.Tests.Addin
 
         /// <summary>
         /// Runs the action while a timer works, in turn, the dialogs' controls named in steps: a
-        /// button is pressed, a check box is ticked, "name=text" types into a box, "close" closes
+        /// button is pressed, a check box is ticked, "name=text" types into a box ("name={ENTER}" presses Enter in it), "close" closes
         /// the message box. Returns the texts of the message boxes met.
         /// </summary>
         public static string Answer(Action action, params string[] steps)
         {
             var shown = new System.Collections.Generic.List<string>();
             var next = 0;
+            var deadline = DateTime.UtcNow.AddMinutes(3);
             using (var timer = new Timer { Interval = 50 })
             {
                 timer.Tick += (s, e) =>
                 {
                     if (next >= steps.Length) { timer.Stop(); return; }
+                    // A step still not possible after three minutes closes the dialogs, so a test fails instead of waiting.
+                    if (DateTime.UtcNow > deadline) { timer.Stop(); Application.OpenForms.Cast<Form>().ToList().ForEach(f => f.Close()); return; }
                     foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
                     {
                         var message = form.Controls.Find("labelMessage", true).FirstOrDefault();
@@ -83,6 +86,7 @@ namespace Security.Tests.Addin
                         next++;
                         if (message != null) shown.Add(message.Text);
                         if (step[0] == "close") form.Close();
+                        else if (step.Length == 2 && step[1] == "{ENTER}") typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { new KeyEventArgs(Keys.Return) });
                         else if (step.Length == 2) target.Text = step[1];
                         else if (target is CheckBox box) box.Checked = !box.Checked;
                         // Clicked after the tick, so a dialog the click opens does not hold up the timer.

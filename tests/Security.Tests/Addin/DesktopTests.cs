@@ -66,6 +66,13 @@ namespace Security.Tests.Addin
             return mail;
         }
 
+        /// <summary>The files in the temp folder's top level, where the add-in writes its own; a moment is given to its lazy deletes.</summary>
+        private static string[] TempFiles()
+        {
+            AddinHarness.Pump(300);
+            return Directory.GetFiles(Path.GetTempPath());
+        }
+
         private static string[] AttachmentNames(Outlook.MailItem mail) =>
             Enumerable.Range(1, mail.Attachments.Count).Select(i => mail.Attachments[i].FileName).ToArray();
 
@@ -74,8 +81,10 @@ namespace Security.Tests.Addin
         {
             using (var alice = _fixture.Profile("alice", _fixture.AliceUrl))
             {
+                var before = TempFiles();
                 var mail = SendMarked(alice, "Transport");
 
+                Assert.Empty(TempFiles().Except(before));
                 Assert.True(mail.Sent);
                 Assert.Equal(new[] { "fennedor.envelope", "fennedor.securemail", "fennedor.signature" }, AttachmentNames(mail).OrderBy(n => n).ToArray());
                 Assert.Equal(1, mail.Recipients.Count);
@@ -135,8 +144,10 @@ namespace Security.Tests.Addin
                 var explorer = inbox.GetExplorer();
 
                 var inspector = received[0].Display();
+                var before = TempFiles();
                 bob.Module.Click(bob.Control("adxRibbonButtonSecureMailDecryption").Id, inspector);
                 AssertDecrypted(bob, explorer, received[0]);
+                Assert.Empty(TempFiles().Except(before));
 
                 explorer.ClearSelection();
                 explorer.AddToSelection(received[1]);

@@ -74,6 +74,12 @@ namespace Security.Tests.Addin
                 AddinHarness.Pump(3000);
                 Assert.True(encrypted.Sent && encrypted.IsSecureMail());
 
+                // The draft is gone before it is reopened: the user is told instead of nothing happening.
+                var gone = alice.NewMail("Untracked gone");
+                AddinHarness.Answer(() => gone.Send(), "buttonYes");
+                gone.Delete();
+                Assert.Contains("not sent", AddinHarness.Answer(() => AddinHarness.Pump(3000), "buttonOK"));
+
                 var plain = alice.NewMail("Untracked no");
                 AddinHarness.Answer(() => plain.Send(), "buttonNo");
                 Assert.True(plain.Sent && !plain.IsSecureMail());

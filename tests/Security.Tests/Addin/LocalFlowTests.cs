@@ -80,7 +80,7 @@ namespace Security.Tests.Addin
                 System.EventHandler idle = (s, e) => wizard = wizard ?? Application.OpenForms.OfType<EncryptForm>().FirstOrDefault();
                 Application.Idle += idle;
                 AddinHarness.Answer(() => encrypted = EncryptForm.EncryptMailItem(aliceAccount, mail),
-                    "wizardNextButton", "edtPassword=shared secret", "wizardNextButton", "wizardFinishButton");
+                    "wizardNextButton", "edtPassword={ENTER}", "edtPassword=shared secret", "wizardNextButton", "wizardFinishButton");
                 Application.Idle -= idle;
                 Assert.True(encrypted);
                 var lookups = (System.ComponentModel.BindingList<ReddcryptRecipient>)typeof(EncryptForm).GetField("recipients", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(wizard);
@@ -94,7 +94,9 @@ namespace Security.Tests.Addin
                 SetupAccount("bob@example.org");
                 var drafts = alice.App.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderDrafts);
                 var copy = (Outlook.MailItem)mail.Copy();
+                var before = TempFiles();
                 var decrypted = Wait(DecryptForm.DecryptMailItem(mail, null));
+                Assert.Empty(TempFiles().Except(before));
                 Assert.Equal("Wizard", decrypted.Subject);
                 Assert.Contains("Wizard body", decrypted.Body);
                 Assert.True(decrypted.HasFennedorCategory());

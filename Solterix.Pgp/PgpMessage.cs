@@ -46,17 +46,17 @@ namespace Solterix.Pgp
 
             if (pgpObject is PgpEncryptedDataList encryptedDataList)
             {
-                DecodeEncryptedDataList(encryptedDataList as PgpEncryptedDataList);
+                DecodeEncryptedDataList(encryptedDataList);
                 return;
             }
             if (pgpObject is PgpCompressedData compressedData)
             {
-                DecodeCompressedData(compressedData as PgpCompressedData);
+                DecodeCompressedData(compressedData);
                 return;
             }
             if (pgpObject is PgpOnePassSignatureList onePassSignatureList)
             {
-                DecodeOnePassSignatureList(onePassSignatureList as PgpOnePassSignatureList);
+                DecodeOnePassSignatureList(onePassSignatureList);
 
                 // The next object should be the actual message
                 DecodeNextPgpObject();
@@ -65,7 +65,7 @@ namespace Solterix.Pgp
 
             if (pgpObject is PgpLiteralData literalData)
             {
-                _literalData = literalData as PgpLiteralData;
+                _literalData = literalData;
                 return;
             }
 
@@ -218,7 +218,7 @@ namespace Solterix.Pgp
 
             // In this case, we know we have one single pass signature, but we
             // iterate in case there is more than one in the list
-            foreach (PgpOnePassSignature onePassSignature in _onePassSignatures.Cast<PgpOnePassSignature>())
+            foreach (PgpOnePassSignature onePassSignature in _onePassSignatures)
             {
                 // The key id may be of an encrypted subkey so it may not match
                 // the master key of the public key given.

@@ -16,7 +16,7 @@ namespace Solterix.Pgp
         public bool EnableCompression { get; set; } = true;
         public bool EnableSigning { get; set; } = false;
         public bool EnableIntegrityCheck { get; set; } = true;
-        public bool AmoredOutput { get; set; } = false;
+        public bool ArmoredOutput { get; set; } = false;
 
         public CompressionAlgorithmTag CompressionAlgorithm { get; set; } = CompressionAlgorithmTag.Zip;
         public SymmetricKeyAlgorithmTag EncryptionAlgorithm { get; set; } = SymmetricKeyAlgorithmTag.Aes256;
@@ -49,7 +49,7 @@ namespace Solterix.Pgp
 
             var stack = new Stack<IDisposable>();
             Stream target = output;
-            if (AmoredOutput)
+            if (ArmoredOutput)
             {
                 target = Push(stack, new ArmoredOutputStream(output));
             }

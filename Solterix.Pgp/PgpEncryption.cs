@@ -12,7 +12,7 @@ namespace Solterix.Pgp
         /// </summary>
         public static string EncryptString(string text, PgpPublicKey key, bool armor)
         {
-            var encoder = new PgpEncoder() { EnableCompression = false, AmoredOutput = armor };
+            var encoder = new PgpEncoder() { EnableCompression = false, ArmoredOutput = armor };
             encoder.EncryptionKeys.Add(key);
 
             using (var input = new MemoryStream(Encoding.UTF8.GetBytes(text)))

@@ -19,7 +19,7 @@ namespace Solterix.Pgp
         public bool Encrypted { get; private set; } = false;
         public bool IntegrityProtected { get; private set; } = false;
         public List<string> EncryptionKeyIds => GetEncryptionKeyIds();
-        public bool HasPassprase => _passwordBasedEncryptedData != null && _passwordBasedEncryptedData.Count > 0;
+        public bool HasPassphrase => _passwordBasedEncryptedData != null && _passwordBasedEncryptedData.Count > 0;
 
         public bool Compressed { get; private set; } = false;
         public CompressionAlgorithmTag CompressionAlgorithm { get; private set; }

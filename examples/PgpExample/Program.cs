@@ -12,7 +12,7 @@ class Program
         var input = args.Length > 0 ? args[0] : "README.md";
         var ring = MakeKeyRing("example@localhost", "secret");
 
-        var encoder = new PgpEncoder { EnableSigning = true, AmoredOutput = true };
+        var encoder = new PgpEncoder { EnableSigning = true, ArmoredOutput = true };
         encoder.EncryptionKeys.Add(PgpUtils.GetEncryptionKey(ring).PublicKey);
         encoder.SetSigningInformation(PgpUtils.GetSigningKey(ring), "secret");
         using (var source = File.OpenRead(input))

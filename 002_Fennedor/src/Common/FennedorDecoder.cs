@@ -41,7 +41,7 @@ namespace Fennedor.Common
             {
                 _message.Decrypt(privateKey);
             }
-            else if (_message.HasPassprase)
+            else if (_message.HasPassphrase)
             {
                 var passphrase = _keyProvider.GetPassphrase();
                 // An empty or null passphrase is rejected before decrypting, rather than trying

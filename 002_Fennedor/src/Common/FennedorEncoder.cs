@@ -22,7 +22,7 @@ namespace Fennedor.Common
                 EnableCompression = true,
                 EnableSigning = true,
                 EnableIntegrityCheck = true,
-                AmoredOutput = false
+                ArmoredOutput = false
             };
         }
 

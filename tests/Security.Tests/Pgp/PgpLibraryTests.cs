@@ -18,7 +18,7 @@ namespace Security.Tests.Pgp
 
         static byte[] Encode(bool armor = false, string password = null, bool sign = true, bool integrity = true)
         {
-            var encoder = new PgpEncoder { EnableCompression = true, EnableSigning = sign, EnableIntegrityCheck = integrity, AmoredOutput = armor, EncryptionPassword = password };
+            var encoder = new PgpEncoder { EnableCompression = true, EnableSigning = sign, EnableIntegrityCheck = integrity, ArmoredOutput = armor, EncryptionPassword = password };
             encoder.EncryptionKeys.Add(PgpUtils.GetEncryptionKey(Bob.Public));
             if (sign)
             {
@@ -54,7 +54,7 @@ namespace Security.Tests.Pgp
         {
             var message = new PgpMessage();
             message.Load(new MemoryStream(Encode(password: "shared secret")));
-            Assert.True(message.HasPassprase);
+            Assert.True(message.HasPassphrase);
             message.Decrypt("shared secret");
 
             var output = new MemoryStream();

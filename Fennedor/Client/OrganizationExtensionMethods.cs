@@ -27,7 +27,7 @@ namespace Fennedor.Client
             }
             catch(Exception e)
             {
-                c.HandleExeption(e);
+                c.HandleException(e);
                 // Rethrow keeps the original stack trace after the client has seen the error.
                 throw;
             }
@@ -50,7 +50,7 @@ namespace Fennedor.Client
             }
             catch (Exception e)
             {
-                c.HandleExeption(e);
+                c.HandleException(e);
                 throw;
             }
         }
@@ -67,7 +67,7 @@ namespace Fennedor.Client
             }
             catch (Exception e)
             {
-                c.HandleExeption(e);
+                c.HandleException(e);
                 throw;
             }
         }
@@ -84,7 +84,7 @@ namespace Fennedor.Client
             }
             catch (Exception e)
             {
-                c.HandleExeption(e);
+                c.HandleException(e);
                 throw;
             }
         }

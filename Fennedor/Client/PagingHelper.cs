@@ -134,12 +134,12 @@ namespace Fennedor.Client
         /// </summary>
         public static PagingResponse<T> GetPagingResponse(List<T> list, PagingRequest request)
         {
-            PagingHelper<T> paginginghelper = new PagingHelper<T>();
-            paginginghelper.PreparePage(list, request);
+            PagingHelper<T> pagingHelper = new PagingHelper<T>();
+            pagingHelper.PreparePage(list, request);
             return new PagingResponse<T>()
             {
-                Rows = paginginghelper.Page,
-                TotalRows = paginginghelper.TotalRows
+                Rows = pagingHelper.Page,
+                TotalRows = pagingHelper.TotalRows
             };
         }
     }

@@ -1,7 +1,7 @@
 namespace Fennedor.Client
 {
     /// <summary>
-    ///  Paging request required for almost all the server request (paginginghelper.cs)
+    ///  Paging request required for almost all the server request (PagingHelper.cs)
     /// </summary>
     public class PagingRequest
     {

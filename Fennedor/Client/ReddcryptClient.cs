@@ -186,7 +186,7 @@ namespace Fennedor.Client {
         /// record the message and leave ConnectionStatus unchanged. Any other exception counts as a
         /// ConnectionError.
         /// </summary>
-        internal void HandleExeption(Exception ex)
+        internal void HandleException(Exception ex)
         {
             for (; ex is AggregateException; ex = ex.InnerException)
                 ;
@@ -387,7 +387,7 @@ namespace Fennedor.Client {
 
         /// <summary>
         /// On success the counter, error message and status are updated before the event, so
-        /// Authenticated handlers already see IsAuthenticated true. On failure HandleExeption
+        /// Authenticated handlers already see IsAuthenticated true. On failure HandleException
         /// updates the status and the exception reaches the caller.
         /// </summary>
         public void Authenticate(string username, string password, string passwordHash, string authCode, bool isTrustedDevice = false)
@@ -405,7 +405,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -447,7 +447,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -476,7 +476,7 @@ namespace Fennedor.Client {
                 catch (Exception ex)
                 {
                     // Only one level of AggregateException is unwrapped here, whereas
-                    // HandleExeption unwraps all levels.
+                    // HandleException unwraps all levels.
                     if (ex is AggregateException)
                         ex = (ex as AggregateException).InnerException;
 
@@ -682,7 +682,7 @@ namespace Fennedor.Client {
 
                     GetCurrentMasterPublicKeyResponse response = null;
                     // An error answered by the service is treated as the organisation having no
-                    // master key. GetCurrentMasterPublicKey still runs HandleExeption, so
+                    // master key. GetCurrentMasterPublicKey still runs HandleException, so
                     // ConnectionStatus and LastErrorMessage may change here.
                     try
                     {
@@ -725,7 +725,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -797,7 +797,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -818,7 +818,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -836,7 +836,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -850,7 +850,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -863,14 +863,14 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
 
 
         /// <summary>
-        /// No HandleExeption here, so failures reach the caller without touching ConnectionStatus
+        /// No HandleException here, so failures reach the caller without touching ConnectionStatus
         /// or LastErrorMessage.
         /// </summary>
         public RegisterAddressResponse RegisterAccount(string address)
@@ -902,7 +902,7 @@ namespace Fennedor.Client {
         /// <summary>
         /// Generates a new RSA key ring for the account. Only the password hash and the two saved
         /// key rings are sent; the plain password is not. Failures are not passed to
-        /// HandleExeption, so ConnectionStatus stays unchanged.
+        /// HandleException, so ConnectionStatus stays unchanged.
         /// </summary>
         public void CreateAccount(string username, string password, string registrationVerifier)
         {
@@ -960,7 +960,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -974,7 +974,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -988,7 +988,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1002,7 +1002,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1017,7 +1017,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1031,7 +1031,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1045,7 +1045,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1058,7 +1058,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1093,7 +1093,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1124,7 +1124,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1139,7 +1139,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1153,7 +1153,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1168,7 +1168,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1182,7 +1182,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1206,7 +1206,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1225,7 +1225,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1244,7 +1244,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1262,7 +1262,7 @@ namespace Fennedor.Client {
             }
             catch (Exception ex)
             {
-                HandleExeption(ex);
+                HandleException(ex);
                 throw;
             }
         }
@@ -1288,7 +1288,7 @@ namespace Fennedor.Client {
 
         public event EventHandler LoggedOut;
         /// <summary>
-        /// Raised both by Logout and by any 401 that HandleExeption sees, so handlers may run
+        /// Raised both by Logout and by any 401 that HandleException sees, so handlers may run
         /// without an explicit logout.
         /// </summary>
         private void OnLoggedOut()

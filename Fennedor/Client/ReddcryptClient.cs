@@ -875,7 +875,7 @@ namespace Fennedor.Client {
         /// </summary>
         public RegisterAddressResponse RegisterAccount(string address)
         {
-            var           response = this.Send(new RegisterAddressRequest { Address = address });
+            var response = this.Send(new RegisterAddressRequest { Address = address });
             return response;
         }
 

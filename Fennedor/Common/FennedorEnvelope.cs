@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 
 namespace Fennedor.Common
 {
@@ -90,11 +89,11 @@ namespace Fennedor.Common
         public void LoadFromFile(string filename)
         {
             Clear();
-            using (FileStream encryptedStream = File.OpenRead(filename))
+            using (FileStream envelopeFile = File.OpenRead(filename))
             {
                 // The stream is read as headers only; the message body is not parsed.
-                var parser = new MimeParser(encryptedStream, false);
-                HeaderList headerList = parser.ParseHeaders(new CancellationToken());
+                var parser = new MimeParser(envelopeFile, false);
+                HeaderList headerList = parser.ParseHeaders();
                 ParseVersion(headerList);
                 ParseFrom(headerList);
                 ParseRecipients(headerList);
@@ -120,11 +119,11 @@ namespace Fennedor.Common
                 headerList.Add(BCC_FIELD, bcc.ToString());
             }
             // The file is overwritten; each header is written as one line.
-            using (var encryptedStream = new StreamWriter(filename))
+            using (var envelopeFile = new StreamWriter(filename))
             {
                 foreach (var header in headerList)
                 {
-                    encryptedStream.WriteLine(header.ToString());
+                    envelopeFile.WriteLine(header.ToString());
                 }
             }
         }

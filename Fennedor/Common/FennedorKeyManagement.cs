@@ -78,8 +78,8 @@ namespace Fennedor.Common
             }
             var s2k = GenerateS2kForPasswordHash(username);
             // Only the AES-256 key size is used here; the 32 derived bytes are returned in Base64.
-            var passwordHashStream = PgpUtilities.MakeKeyFromPassPhraseUtf8(SymmetricKeyAlgorithmTag.Aes256, s2k, password.ToCharArray());
-            return Convert.ToBase64String(passwordHashStream.GetKey());
+            var derivedKey = PgpUtilities.MakeKeyFromPassPhraseUtf8(SymmetricKeyAlgorithmTag.Aes256, s2k, password.ToCharArray());
+            return Convert.ToBase64String(derivedKey.GetKey());
         }
 
         public static async Task<string> GetPasswordHashAsync(string username, string password)
@@ -101,8 +101,8 @@ namespace Fennedor.Common
                 password = "";
             }
             var s2k = GenerateS2kForPasswordKey(username);
-            var passwordKeyStream = PgpUtilities.MakeKeyFromPassPhraseUtf8(SymmetricKeyAlgorithmTag.Aes256, s2k, password.ToCharArray());
-            return Convert.ToBase64String(passwordKeyStream.GetKey());
+            var derivedKey = PgpUtilities.MakeKeyFromPassPhraseUtf8(SymmetricKeyAlgorithmTag.Aes256, s2k, password.ToCharArray());
+            return Convert.ToBase64String(derivedKey.GetKey());
         }
 
         public static async Task<string> GetPasswordKeyAsync(string username, string password)

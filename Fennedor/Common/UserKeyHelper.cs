@@ -25,7 +25,6 @@ namespace Fennedor.Common
 
             log.Debug($"ReEncryptUserKey ...");
 
-            var oldPassword = password;
             // Without a master key the user has no organization.
             if (masterKey == null)
             { // User is not assigned to a organization
@@ -33,10 +32,10 @@ namespace Fennedor.Common
                 {
                     log.Info($"Re-encrypt user key with user password for user {username}");
                     // User has an organization key and is moved to a private account
-                    var newPassword = FennedorKeyManagement.GetPasswordKey(username, password);
+                    var passwordKey = FennedorKeyManagement.GetPasswordKey(username, password);
                     // Arguments are the old and new secrets in order: here the derived key is the
                     // current secret, the password the new one.
-                    EncryptWithNewPassword(userKey, newPassword, oldPassword);
+                    EncryptWithNewPassword(userKey, passwordKey, password);
                     userKey.PasswordKey = null;
                     newKeysAddedToUser = true;
                 }
@@ -46,10 +45,10 @@ namespace Fennedor.Common
                 if (userKey.PasswordKey == null)
                 {
                     log.Info($"Re-encrypt user key with password key for user {username}");
-                    var newPassword = FennedorKeyManagement.GetPasswordKey(username, password);
+                    var passwordKey = FennedorKeyManagement.GetPasswordKey(username, password);
                     // The raw password currently unlocks the key; the derived password key becomes
                     // the new secret.
-                    EncryptWithNewPassword(userKey, oldPassword, newPassword);
+                    EncryptWithNewPassword(userKey, password, passwordKey);
                     newKeysAddedToUser = true;
                 }
                 // Also true right after the conversion above, since PasswordKey is still null, so

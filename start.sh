@@ -33,5 +33,5 @@ json.dump(settings, open(path, "w"), indent=2)
 PY
 
 host=(mono stubs/Outlook/Host/bin/Debug/net48/Outlook.exe --spool "$SPOOL" --address "$ADDRESS" --name "Me"
-      001_CybeFen/bin/Debug/net48/CybeFen.dll CybeFen.AddinModule)
+      CybeFen/bin/Debug/net48/CybeFen.dll CybeFen.AddinModule)
 if [ -z "${DISPLAY:-}" ]; then xvfb-run -a "${host[@]}"; else "${host[@]}"; fi

@@ -8,8 +8,7 @@ namespace CybeFen
     {
         public static DialogResult Confirm(string text, bool defaultYes, IWin32Window parentForm = null)
         {
-            bool dummy;
-            return Confirm(text, defaultYes, out dummy, parentForm);
+            return Confirm(text, defaultYes, out _, parentForm);
         }
 
         /// <summary>

@@ -4,7 +4,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-    using System.Windows.Forms;
+using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
 using Fennedor.Common;
 using Serilog;

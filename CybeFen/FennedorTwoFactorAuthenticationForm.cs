@@ -58,7 +58,7 @@ namespace CybeFen
 			labelHelp.Text = I18n.GetTextFormat("I18N_FENNEDOR_2FA_AUTH_HELP", client.Username);
 		}
 
-		private void ProxyAuthenticationForm_Load(object sender, EventArgs e)
+		private void FennedorTwoFactorAuthenticationForm_Load(object sender, EventArgs e)
 		{
 		}
 
@@ -204,7 +204,7 @@ namespace CybeFen
 			StartPosition = FormStartPosition.CenterParent;
 			Text = "I18N_FENNEDOR_2FA_AUTH_TITLE";
 			TopMost = true;
-			Load += new EventHandler(ProxyAuthenticationForm_Load);
+			Load += new EventHandler(FennedorTwoFactorAuthenticationForm_Load);
 			((System.ComponentModel.ISupportInitialize)panelButtons).EndInit();
 			panelButtons.ResumeLayout(false);
 			((System.ComponentModel.ISupportInitialize)edt2faCode.Properties).EndInit();

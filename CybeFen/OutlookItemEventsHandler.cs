@@ -50,12 +50,12 @@ namespace CybeFen
             if (mailItem == null)
                 mailItem = MailItem;
 
-            var redId = mailItem.GetFennedorOutlookId();
+            var fennedorId = mailItem.GetFennedorOutlookId();
             var shouldEncrypt = mailItem.HasShouldEncryptFlag();
 
             if (mailItem != null)
             {
-                return $"IsDraft: {mailItem.IsDraft()}; Should encrypt: {shouldEncrypt}; Id: {redId}";
+                return $"IsDraft: {mailItem.IsDraft()}; Should encrypt: {shouldEncrypt}; Id: {fennedorId}";
             }
 
             return $"MailItem = null";
@@ -121,28 +121,28 @@ namespace CybeFen
 
         public override void ProcessReply(object response, ADXCancelEventArgs e)
         {
-            if (response is MailItem red)
+            if (response is MailItem reply)
             {
                 _log.Debug("Reply mail  | {DebugInfo}", GetDebugInfo());
-                _log.Debug("Reply response mail | {DebugInfo}", GetDebugInfo(red));
+                _log.Debug("Reply response mail | {DebugInfo}", GetDebugInfo(reply));
 
                 if (MailItem.HasFennedorCategory())
                 {
-                    red.SetShouldEncryptFlag(true);
+                    reply.SetShouldEncryptFlag(true);
                 }
             }
         }
 
         public override void ProcessReplyAll(object response, ADXCancelEventArgs e)
         {
-            if (response is MailItem red)
+            if (response is MailItem reply)
             {
                 _log.Debug("ReplyAll mail | {DebugInfo}", GetDebugInfo());
-                _log.Debug("ReplyAll response mail | {DebugInfo}", GetDebugInfo(red));
+                _log.Debug("ReplyAll response mail | {DebugInfo}", GetDebugInfo(reply));
 
                 if (MailItem.HasFennedorCategory())
                 {
-                    red.SetShouldEncryptFlag(true);
+                    reply.SetShouldEncryptFlag(true);
                 }
             }
         }

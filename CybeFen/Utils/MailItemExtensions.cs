@@ -57,10 +57,10 @@ namespace CybeFen.Utils
             }
         }
 
-        public static void SetHeader(this MailItem mailItem, string headerName, string _value)
+        public static void SetHeader(this MailItem mailItem, string headerName, string value)
         {
             string dasl = $"http://schemas.microsoft.com/mapi/string/{{00020386-0000-0000-C000-000000000046}}/{headerName}";
-            mailItem.PropertyAccessor.SetProperty(dasl, _value);
+            mailItem.PropertyAccessor.SetProperty(dasl, value);
         }
 
         /// <returns> <c>true</c> if the header was deleted <c>false</c> otherwise</returns>
@@ -204,7 +204,7 @@ namespace CybeFen.Utils
             _log.Debug($"SetHeader: {{HeaderName}} = {{HeaderValue}}", dasl, newId);
             // The header is always written. The custom property is written as well only when
             // UseCustomProperties is on, which keeps both sources in step for
-            // GetReddcryptOutlookId.
+            // GetFennedorOutlookId.
             SetHeader(mailItem, dasl, newId);
             if (Settings.Instance.UseCustomProperties)
             {
@@ -557,7 +557,7 @@ namespace CybeFen.Utils
                     return;
 
                 categories.Add(categoryName);
-                // Rejoined with ";" and no space, e.g. "Red;Blue;REDDCRYPT Mail".
+                // Rejoined with ";" and no space, e.g. "Red;Blue;FENNEDOR Mail".
                 mailItem.Categories = string.Join(";", categories);
             }
         }

@@ -156,7 +156,7 @@ namespace AddinExpress.MSO
             }
         }
 
-        IEnumerable<object> Components => (IEnumerable<object>)GetContainer()?.Components.Cast<object>() ?? Array.Empty<object>();
+        IEnumerable<object> Components => GetContainer()?.Components.Cast<object>() ?? Array.Empty<object>();
 
         /// <summary>The ribbon controls of the add-in shown in a window (an inspector or explorer).</summary>
         public IEnumerable<ADXRibbonControl> RibbonControls(object window) =>
@@ -164,7 +164,7 @@ namespace AddinExpress.MSO
 
         /// <summary>The context a control gets in a window: the selection for a context-menu control, else the window.</summary>
         public static object ContextOf(ADXRibbonControl control, object window) =>
-            control.Root is ADXRibbonContextMenu && window is Explorer explorer ? (object)explorer.Selection : window;
+            control.Root is ADXRibbonContextMenu && window is Explorer explorer ? explorer.Selection : window;
 
         /// <summary>Asks the control's PropertyChanging for the value of a property before the host shows it.</summary>
         public object GetState(ADXRibbonControl control, ADXRibbonControlPropertyType type, object window)

@@ -15,11 +15,10 @@ namespace AddinExpress.MSO
 
     /// <summary>The ribbons a control is shown on.</summary>
     [Flags] public enum ADXRibbons { msrOutlookMailRead = 1, msrOutlookMailCompose = 2, msrOutlookExplorer = 4 }
-    public enum ADXRibbonXControlSize { Regular = 0, Large = 1, csRegular = Regular, csLarge = Large }
+    public enum ADXRibbonXControlSize { Regular = 0, Large = 1 }
     public enum ADXRibbonControlPropertyType
     {
-        PropertyEnabled, PropertyVisible, PropertyPressed, PropertyCaption,
-        rcptEnabled = PropertyEnabled, rcptVisible = PropertyVisible, rcptPressed = PropertyPressed, rcptCaption = PropertyCaption
+        PropertyEnabled, PropertyVisible, PropertyPressed, PropertyCaption
     }
 
     /// <summary>The control clicked, with the window or selection it was clicked in.</summary>

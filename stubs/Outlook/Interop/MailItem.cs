@@ -140,7 +140,7 @@ namespace Microsoft.Office.Interop.Outlook
             Sent = true;
             SentOn = DateTime.Now;
             LastSpooledFiles = Session.Transmit(this);
-            ((MAPIFolder)Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail)).Add(this);
+            Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail).Add(this);
             Saved = true;
             foreach (var explorer in Application.Explorers.Where(e => e.ActiveInlineResponse == this).ToList()) explorer.CloseInlineResponse();
             foreach (var inspector in Application.Inspectors.Where(i => i.CurrentItem == this).ToList()) inspector.CloseWindow();
@@ -180,7 +180,7 @@ namespace Microsoft.Office.Interop.Outlook
         public void Delete()
         {
             if (Raise(BeforeDelete, this)) throw Error("The operation was cancelled.");
-            var deleted = (MAPIFolder)Session.GetDefaultFolder(OlDefaultFolders.olFolderDeletedItems);
+            var deleted = Session.GetDefaultFolder(OlDefaultFolders.olFolderDeletedItems);
             foreach (var explorer in Application.Explorers) explorer.Deselect(this);
             foreach (var inspector in Application.Inspectors.Where(i => i.CurrentItem == this).ToList()) inspector.CloseWindow();
             if (Parent == deleted || EntryID == null) { deleted.Items.List.Remove(this); Parent = null; }
@@ -284,7 +284,7 @@ namespace Microsoft.Office.Interop.Outlook
         public int Type { get; set; } = (int)OlMailRecipientType.olTo;
         public bool Resolved { get; internal set; }
         public AddressEntry AddressEntry => new AddressEntry { Application = Application, Name = Name, Address = Address };
-        public PropertyAccessor PropertyAccessor => new PropertyAccessor(this, Properties, n => n.IndexOf("/proptag/0x39FE", StringComparison.OrdinalIgnoreCase) > 0 ? (object)(Address ?? throw MailItem.Missing(n)) : null);
+        public PropertyAccessor PropertyAccessor => new PropertyAccessor(this, Properties, n => n.IndexOf("/proptag/0x39FE", StringComparison.OrdinalIgnoreCase) > 0 ? Address ?? throw MailItem.Missing(n) : null);
         /// <summary>A recipient resolves when it has an SMTP address, or when its name is the current user's.</summary>
         public bool Resolve()
         {

@@ -53,7 +53,7 @@ namespace Solterix.Pgp
         /// </summary>
         public void AddKey(PgpSecretKey secretKey, string passphrase)
         {
-            PgpPrivateKey privateKey = secretKey.ExtractPrivateKey(passphrase.ToCharArray());
+            PgpPrivateKey privateKey = secretKey.ExtractPrivateKeyUtf8(passphrase.ToCharArray());
 
             AddKey(privateKey);
             AddKey(secretKey.PublicKey);

@@ -141,7 +141,7 @@ namespace Solterix.Pgp
                     throw new Exception("Password needed to decrypt the data.");
                 }
 
-                using (Stream clear = pbeEncryptedData.GetDataStream(Password.ToCharArray()))
+                using (Stream clear = pbeEncryptedData.GetDataStreamUtf8(Password.ToCharArray()))
                 {
                     // The inner packets must be fully read before Verify, because the integrity
                     // check covers the whole decrypted stream.

@@ -12,7 +12,8 @@ namespace Security.Tests.Pgp
     public class PgpLibraryTests
     {
         static readonly (PgpSecretKeyRing Secret, PgpPublicKeyRing Public) Alice = TestKeys.Generate("alice@example.org", "alice-pass");
-        static readonly (PgpSecretKeyRing Secret, PgpPublicKeyRing Public) Bob = TestKeys.Generate("bob@example.org", "bob-pass");
+        // Bob's passphrase goes beyond ASCII: the generator protects the key with its UTF-8 bytes, and the readers must unlock it alike.
+        static readonly (PgpSecretKeyRing Secret, PgpPublicKeyRing Public) Bob = TestKeys.Generate("bob@example.org", "Lindenallee 7 / Grüße");
         // Long enough that the decrypted and decompressed streams are still read after Decrypt returns.
         static readonly byte[] Plain = Encoding.UTF8.GetBytes("Attack at dawn. " + new string('x', 5000) + Convert.ToBase64String(Enumerable.Range(0, 100000).Select(i => (byte)(i * 7919 % 251)).ToArray()));
 
@@ -39,7 +40,7 @@ namespace Security.Tests.Pgp
             Assert.True(message.Encrypted);
             Assert.Contains(PgpUtils.KeyIdToString(PgpUtils.GetEncryptionKey(Bob.Public).KeyId), message.EncryptionKeyIds);
 
-            var bobKey = PgpUtils.GetEncryptionKey(Bob.Secret).ExtractPrivateKey("bob-pass".ToCharArray());
+            var bobKey = PgpUtils.GetEncryptionKey(Bob.Secret).ExtractPrivateKeyUtf8("Lindenallee 7 / Grüße".ToCharArray());
             message.Decrypt(bobKey);
             Assert.True(message.Compressed && message.Signed && message.IntegrityProtected);
 
@@ -82,7 +83,7 @@ namespace Security.Tests.Pgp
         [Fact]
         public void Message_signed_by_two_signers_verifies_both()
         {
-            var signers = new[] { (Alice, "alice-pass"), (Bob, "bob-pass") }.Select(s =>
+            var signers = new[] { (Alice, "alice-pass"), (Bob, "Lindenallee 7 / Grüße") }.Select(s =>
             {
                 var key = PgpUtils.GetSigningKey(s.Item1.Secret);
                 var generator = new PgpSignatureGenerator(key.PublicKey.Algorithm, HashAlgorithmTag.Sha256);
@@ -113,14 +114,14 @@ namespace Security.Tests.Pgp
             var data = Encode(sign: false);
             data[data.Length - 30] ^= 0xFF;
             var provider = new InMemoryKeyProvider();
-            provider.AddSecretKeyRing(Bob.Secret, "bob-pass");
+            provider.AddSecretKeyRing(Bob.Secret, "Lindenallee 7 / Grüße");
             Assert.ThrowsAny<Exception>(() => new PgpDecoder(provider).Decode(new MemoryStream(data), new MemoryStream()));
 
             var unprotected = Encode(integrity: false);
             Assert.ThrowsAny<Exception>(() => new PgpDecoder(provider).Decode(new MemoryStream(unprotected), new MemoryStream()));
             var message = new PgpMessage();
             message.Load(new MemoryStream(unprotected));
-            message.Decrypt(PgpUtils.GetEncryptionKey(Bob.Secret).ExtractPrivateKey("bob-pass".ToCharArray()));
+            message.Decrypt(PgpUtils.GetEncryptionKey(Bob.Secret).ExtractPrivateKeyUtf8("Lindenallee 7 / Grüße".ToCharArray()));
             Assert.ThrowsAny<Exception>(() => message.Verify(PgpUtils.GetSigningKey(Alice.Secret).PublicKey, new MemoryStream()));
         }
 
@@ -131,7 +132,7 @@ namespace Security.Tests.Pgp
             Assert.StartsWith("-----BEGIN PGP MESSAGE-----", Encoding.ASCII.GetString(data));
 
             var provider = new InMemoryKeyProvider();
-            provider.AddSecretKeyRing(Bob.Secret, "bob-pass");
+            provider.AddSecretKeyRing(Bob.Secret, "Lindenallee 7 / Grüße");
             provider.AddKey(PgpUtils.GetSigningKey(Alice.Secret).PublicKey);
             var output = new MemoryStream();
             var result = new PgpDecoder(provider).Decode(new MemoryStream(data), output);
@@ -144,15 +145,15 @@ namespace Security.Tests.Pgp
         [Fact]
         public void Decoder_by_password_and_without_signer_key()
         {
-            var decoder = new PgpDecoder(new InMemoryKeyProvider()) { Password = "pw" };
+            var decoder = new PgpDecoder(new InMemoryKeyProvider()) { Password = "Schlüssel zur Straße" };
             var output = new MemoryStream();
-            var result = decoder.Decode(new MemoryStream(Encode(password: "pw")), output);
+            var result = decoder.Decode(new MemoryStream(Encode(password: "Schlüssel zur Straße")), output);
             Assert.Equal(Plain, output.ToArray());
             Assert.True(result.HasSignature);
             Assert.False(result.SignatureIsValid);
 
             decoder.Password = "wrong";
-            Assert.ThrowsAny<Exception>(() => decoder.Decode(new MemoryStream(Encode(password: "pw")), new MemoryStream()));
+            Assert.ThrowsAny<Exception>(() => decoder.Decode(new MemoryStream(Encode(password: "Schlüssel zur Straße")), new MemoryStream()));
         }
 
         [Fact]
@@ -195,7 +196,7 @@ namespace Security.Tests.Pgp
         [Fact]
         public void EncryptString_decrypts_back()
         {
-            var bobKey = PgpUtils.GetEncryptionKey(Bob.Secret).ExtractPrivateKey("bob-pass".ToCharArray());
+            var bobKey = PgpUtils.GetEncryptionKey(Bob.Secret).ExtractPrivateKeyUtf8("Lindenallee 7 / Grüße".ToCharArray());
             var provider = new InMemoryKeyProvider();
             provider.AddKey(bobKey);
 
